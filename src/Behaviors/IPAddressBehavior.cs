@@ -1,0 +1,38 @@
+using System.Text.RegularExpressions;
+using Xamarin.Forms;
+
+namespace ZalleDex.Behaviors
+{
+    public class IPAddressBehavior : Behavior<Entry>
+    {
+        const string ipRegex = @"\b\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}\b";
+        /// <summary>
+        /// Read-only key lets only this behavior set IsValid, while bindings can still observe it.
+        /// </summary>
+        static readonly BindablePropertyKey IsValidPropertyKey = BindableProperty.CreateReadOnly("IsValid", typeof(bool), typeof(IPAddressBehavior), false);
+        public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
+
+        public bool IsValid
+        {
+            get { return (bool)GetValue(IsValidProperty); }
+            private set { SetValue(IsValidPropertyKey, value); }
+        }
+        protected override void OnAttachedTo(Entry bindable)
+        {
+            bindable.TextChanged += HandleTextChanged;
+        }
+
+        void HandleTextChanged(object sender, TextChangedEventArgs e)
+        {
+            // Null text counts as invalid; a match taking over 250 ms throws
+            // RegexMatchTimeoutException.
+            IsValid = e.NewTextValue != null && Regex.IsMatch(e.NewTextValue, ipRegex, RegexOptions.IgnoreCase, System.TimeSpan.FromMilliseconds(250));
+            ((Entry)sender).TextColor = IsValid ? Color.Default : Color.Red; 
+        }
+
+        protected override void OnDetachingFrom(Entry bindable)
+        {
+            bindable.TextChanged -= HandleTextChanged;
+        }
+    }
+}

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using ZalleDex.Resources;
 using ZalleDex.Interfaces;
 using ZalleDex.Service.BusinessObjects;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using SkiaSharp;
 
 namespace ZalleDex
@@ -70,8 +70,8 @@ namespace ZalleDex
         /// <param name="fromImageSource">The source the Image should come from</param>
         public ImageSourceAttribute(string value, FromImageSource fromImageSource)
         {
-            // Any FromImageSource value other than File is loaded as an embedded resource.
-            if (fromImageSource == FromImageSource.File)
+            // Any FromImageSource value other than FromFile is loaded as an embedded resource.
+            if (fromImageSource == FromImageSource.FromFile)
                 ImageSource = ImageSource.FromFile(value);
             else
                 ImageSource = ImageSource.FromResource(value);
@@ -444,17 +444,17 @@ namespace ZalleDex
 
         public static bool IsRF(this NodeInfo n)
         {
-            return n.netw == (int)NodeTypes.NodeNetwork.RF;
+            return (int)(NodeTypes.NodeNetwork)n.netw == (int)NodeTypes.NodeNetwork.RF;
         }
 
         public static bool IsVIRT(this NodeInfo n)
         {
-            return n.netw == (int)NodeTypes.NodeNetwork.VIRT;
+            return (int)(NodeTypes.NodeNetwork)n.netw == (int)NodeTypes.NodeNetwork.VIRT;
         }
 
         public static bool IsWI(this NodeInfo n)
         {
-            return n.netw == (int)NodeTypes.NodeNetwork.WI;
+            return (int)(NodeTypes.NodeNetwork)n.netw == (int)NodeTypes.NodeNetwork.WI;
         }
     }
 }

@@ -9,7 +9,7 @@ using ZalleDex.Helpers;
 using ZalleDex.Resources;
 using ZalleDex.Service.BusinessLogicLayer;
 using Newtonsoft.Json;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
 using Xamarin.Forms;
@@ -20,9 +20,7 @@ using System.IO;
 using System.Text;
 using PCLStorage;
 using SkiaSharp;
-using static ZalleDex.Helpers.Constants.Pical;
 using ZalleDex.Interfaces;
-using ZalleDex.CustomControls;
 
 
 namespace ZalleDex
@@ -605,7 +603,7 @@ namespace ZalleDex
         {
             Dictionary<NodeNetwork, int> netList = new Dictionary<NodeNetwork, int>();
             netList.Add(NodeNetwork.RF, Instance.NornetixJSON.Nodes != null ? Instance.NornetixJSON.Nodes.Where(w => w.IsRF()).ToList().Count : 0);
-            netList.Add(NodeNetwork.Wired, Instance.NornetixJSON.Nodes != null ? Instance.NornetixJSON.Nodes.Where(w => w.IsWI()).ToList().Count : 0);
+            netList.Add(NodeNetwork.WI, Instance.NornetixJSON.Nodes != null ? Instance.NornetixJSON.Nodes.Where(w => w.IsWI()).ToList().Count : 0);
             return netList;
         }
 
@@ -613,10 +611,10 @@ namespace ZalleDex
         {
             Dictionary<NodeNetwork, List<NodeInfo>> netList = new Dictionary<NodeNetwork, List<NodeInfo>>();
             netList.Add(NodeNetwork.RF, Instance.NornetixJSON.Nodes?.Where(w => w.IsRF())?.ToList());
-            netList.Add(NodeNetwork.Wired, Instance.NornetixJSON.Nodes?.Where(w => w.IsWI())?.ToList());
-            // Combi is the union of RF and wired nodes; a node that is both appears once. Each
+            netList.Add(NodeNetwork.WI, Instance.NornetixJSON.Nodes?.Where(w => w.IsWI())?.ToList());
+            // ALL is the union of RF and wired nodes; a node that is both appears once. Each
             // list is null when the profile has no nodes.
-            netList.Add(NodeNetwork.Combi, Instance.NornetixJSON.Nodes?.Where(w => w.IsWI() || w.IsRF())?.ToList());
+            netList.Add(NodeNetwork.ALL, Instance.NornetixJSON.Nodes?.Where(w => w.IsWI() || w.IsRF())?.ToList());
             return netList;
         }
 
@@ -958,19 +956,19 @@ namespace ZalleDex
                 // CalibState text has spaces turned into '_' to match enum member names, so "A B"
                 // parses as A_B. Enum.Parse is case-sensitive and throws on an unknown name, which
                 // empties the whole notification list through the catch below.
-                if (Instance.NornetixJSON.Box?.Calibration != null && ((BoxCalibrationState)Enum.Parse(typeof(BoxCalibrationState), Instance.NornetixJSON.Box.Calibration.CalibState.Replace(" ", "_"))) != BoxCalibrationState.Off)
+                if (Instance.NornetixJSON.Box?.Calibration != null && ((BoxCalibrationState)Enum.Parse(typeof(BoxCalibrationState), Instance.NornetixJSON.Box.Calibration.CalibState.Replace(" ", "_"))) != BoxCalibrationState.IDLE)
                 {
                     AutocalibrationInProgress = true;
                     // Each of the three calibration sources adds its own entry, so this notice can
                     // appear up to three times.
                     notifications.Add(new NornetixNotification() { NotificationsType = NotificationsType.AutocalibrationInProgress, Text = NotificationsType.AutocalibrationInProgress.ToValue(), Icon = NotificationsType.AutocalibrationInProgress.ToImage() });
                 }
-                if (Instance.NornetixJSON.Box?.EnergyCalib != null && ((BoxCalibrationState)Enum.Parse(typeof(BoxCalibrationState), Instance.NornetixJSON.Box.EnergyCalib.CalibState.Replace(" ", "_"))) != BoxCalibrationState.Off)
+                if (Instance.NornetixJSON.Box?.EnergyCalib != null && ((BoxCalibrationState)Enum.Parse(typeof(BoxCalibrationState), Instance.NornetixJSON.Box.EnergyCalib.CalibState.Replace(" ", "_"))) != BoxCalibrationState.IDLE)
                 {
                     AutocalibrationInProgress = true;
                     notifications.Add(new NornetixNotification() { NotificationsType = NotificationsType.AutocalibrationInProgress, Text = NotificationsType.AutocalibrationInProgress.ToValue(), Icon = NotificationsType.AutocalibrationInProgress.ToImage() });
                 }
-                if (Instance.NornetixJSON.EcoInfo?.EcoFanCalibInfo != null && ((BoxCalibrationState)Enum.Parse(typeof(BoxCalibrationState), Instance.NornetixJSON.EcoInfo.EcoFanCalibInfo.CalibState.Replace(" ", "_"))) != BoxCalibrationState.Off)
+                if (Instance.NornetixJSON.EcoInfo?.EcoFanCalibInfo != null && ((BoxCalibrationState)Enum.Parse(typeof(BoxCalibrationState), Instance.NornetixJSON.EcoInfo.EcoFanCalibInfo.CalibState.Replace(" ", "_"))) != BoxCalibrationState.IDLE)
                 {
                     AutocalibrationInProgress = true;
                     notifications.Add(new NornetixNotification() { NotificationsType = NotificationsType.AutocalibrationInProgress, Text = NotificationsType.AutocalibrationInProgress.ToValue(), Icon = NotificationsType.AutocalibrationInProgress.ToImage() });

@@ -122,6 +122,20 @@ namespace ZalleDex.Helpers
         }
 
         /// <summary>
+        /// Node numbers with a fixed role. The box is node 1; BoxSimulation is no real node, only
+        /// the key under which the box's own inlet and exhaust vents are kept.
+        /// </summary>
+        public enum MainNode
+        {
+            BoxSimulation = -1,
+            Box = 1,
+            EcoZone1 = 3,
+            EcoZone2 = 4,
+            EnergyPlus2Supply1 = 67,
+            EnergyPlus2Supply2 = 68,
+        }
+
+        /// <summary>
         /// This class only groups box-related enums. Each enum's integer value is the code it
         /// stands for, Description holds a label or resource key, and Value holds a display string
         /// or resource key.

@@ -9,7 +9,7 @@ using Acr.UserDialogs;
 using ZalleDex.Extensions;
 using ZalleDex.Interfaces;
 using ZalleDex.Models;
-using ZalleDex.Models.Reports;
+using static ZalleDex.Models.Reports;
 using ZalleDex.Resources;
 using ZalleDex.Service.BusinessObjects;
 using Forms9Patch;
@@ -127,7 +127,7 @@ namespace ZalleDex.Helpers
             pdfDocument.AddContent(tableNornetixBox);
 
             // The execution-quality section appears only when the country is the Netherlands.
-            if (NornetixService.Instance.GetCountry == Country.Netherlands)
+            if (NornetixService.Instance.GetCountry == Constants.BoxTypes.BoxSettingsCountry.TheNetherlands)
             {
                 var subtitle4 = new PdfFormattedParagraph() { SpacingBefore = 20, SpacingAfter = 5 };
                 subtitle4.Blocks.Add(new PdfFormattedTextBlock(AppResources.PDFReportQualityExecution, new PdfStandardFont(PdfStandardFontFace.HelveticaBold, 16)));
@@ -484,7 +484,7 @@ namespace ZalleDex.Helpers
             }
 
             List<TypeVentilation> typeVentilationList = new List<TypeVentilation>();
-            if (NornetixService.Instance.GetCountry == Country.Netherlands)
+            if (NornetixService.Instance.GetCountry == Constants.BoxTypes.BoxSettingsCountry.TheNetherlands)
             {
                 typeVentilationList = new List<TypeVentilation>()
                 {

@@ -1,7 +1,7 @@
 using System;
 using Acr.UserDialogs;
 using ZalleDex.Controls.CustomLabel;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.ViewModels;
 using ZalleDex.Views;

@@ -2,7 +2,7 @@ using System;
 using Acr.UserDialogs;
 using ZalleDex.Controls;
 using ZalleDex.Controls.CustomLabel;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.Resources;
 using Xamarin.Forms;

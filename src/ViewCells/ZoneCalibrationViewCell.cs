@@ -1,4 +1,3 @@
-using ZalleDex.Models.Settings;
 using Xamarin.Forms;
 
 namespace ZalleDex.ViewCells

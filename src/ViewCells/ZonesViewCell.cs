@@ -1,5 +1,5 @@
 using System;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Xamarin.Forms;
 
 namespace ZalleDex.ViewCells

@@ -9,7 +9,7 @@ using Plugin.Permissions.Abstractions;
 using PCLStorage;
 
 using ZalleDex.Models;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Newtonsoft.Json;
 using ZalleDex.Service.BusinessObjects;
 

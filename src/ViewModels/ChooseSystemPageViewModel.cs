@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ZalleDex.Views;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Service.BusinessLogicLayer;
 using Xamarin.Forms;
 using Zeroconf;

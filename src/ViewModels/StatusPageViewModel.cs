@@ -7,11 +7,10 @@ using ZalleDex.ViewModels;
 using ZalleDex.Models;
 
 using Xamarin.Forms;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Controls;
 
 using ZalleDex.Resources;
-using ZalleDex.Pages;
 using ZalleDex.Service.BusinessObjects;
 
 namespace ZalleDex.ViewModels

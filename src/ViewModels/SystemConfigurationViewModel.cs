@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ZalleDex.Bluetooth;
 using ZalleDex.Resources;
 
 using System.Threading.Tasks;
@@ -8,9 +7,7 @@ using ZalleDex.ViewModels;
 using ZalleDex.Models;
 
 using Xamarin.Forms;
-using ZalleDex.Commands.StatusAndControl;
-using ZalleDex.Commands.SystemConfiguration;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Controls;
 using Zeroconf;
 

@@ -1,6 +1,6 @@
 using System;
 using Xamarin.Forms;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.Extensions;
 using Acr.UserDialogs;

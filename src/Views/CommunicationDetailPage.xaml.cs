@@ -1,7 +1,7 @@
 using ZalleDex.Controls.ConnectionsGraph;
 using ZalleDex.Controls.CustomLabel;
 using ZalleDex.Controls.Navigation;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.ViewModels.StatusAndControl;
 using System.Collections.Generic;

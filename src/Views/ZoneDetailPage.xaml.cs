@@ -6,7 +6,7 @@ using Acr.UserDialogs;
 using ZalleDex.Controls.NornetixFrame;
 using ZalleDex.Controls.Navigation;
 using ZalleDex.Controls.UserControlButton;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.Resources;
 using ZalleDex.Service.BusinessObjects;

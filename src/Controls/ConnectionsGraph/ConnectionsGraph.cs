@@ -12,7 +12,6 @@ using ZalleDex.Service;
 using ZalleDex.Service.BusinessObjects;
 using Image = Xamarin.Forms.Image;
 using ImageSource = Xamarin.Forms.ImageSource;
-using ZalleDex.Pages;
 
 namespace ZalleDex.Controls.ConnectionsGraph
 {

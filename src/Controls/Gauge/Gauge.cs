@@ -1,6 +1,5 @@
-using ZalleDex.Controls.Gauge.Enums;
 using Xamarin.Forms;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 
 namespace ZalleDex.Controls.Gauge
 {

@@ -1,7 +1,7 @@
 using ZalleDex.Controls.Navigation;
 using ZalleDex.Extensions;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Renderers;
 using ZalleDex.Resources;
 using ZalleDex.Views.InstallationWizard;

@@ -1,8 +1,6 @@
 using System;
-using ZalleDex.Core;
-using ZalleDex.Enums;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.Service;
 using ZalleDex.Service.BusinessObjects;

@@ -1,7 +1,6 @@
 using System;
-using ZalleDex.Core;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.Service;
 using ZalleDex.Service.BusinessObjects;
@@ -11,7 +10,6 @@ using ZalleDex.Renderers;
 using Forms9Patch;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
-using ZalleDex.Enums;
 
 namespace ZalleDex.Controls.MeasurementDevice {
 	/// <summary>

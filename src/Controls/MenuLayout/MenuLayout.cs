@@ -3,7 +3,7 @@ using ZalleDex.Controls.Navigation;
 using ZalleDex.Interfaces;
 using ZalleDex.Extensions;
 using ZalleDex.Resources;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Views;
 using Xamarin.Forms;
 using Forms9Patch;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using StackLayout = Forms9Patch.StackLayout;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Service.BusinessObjects;
 
 namespace ZalleDex.Controls.ProjectInformation
@@ -476,7 +476,7 @@ namespace ZalleDex.Controls.ProjectInformation
             // Only the system type is shown in every country. All rows below it in this box are
             // for Belgian projects only.
             typeVentilationStack.Children.Add(typeVentilationString);
-            if (NornetixService.Instance.GetCountry == CountryCode.BE)
+            if (NornetixService.Instance.GetCountry == BoxTypes.BoxSettingsCountry.Belgium)
             {
                 typeVentilationStack.Children.Add(rowStackVentilationSystemEpbPoints);
                 typeVentilationStack.Children.Add(rowStackExecutionQuality1ControllableExhaust);

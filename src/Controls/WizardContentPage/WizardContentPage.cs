@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Plugin.Connectivity;
 using Acr.UserDialogs;
 using ZalleDex.Views;
-using ZalleDex.Views.Popup;
 using Rg.Plugins.Popup.Extensions;
 using ZalleDex.Views.InstallationWizard;
 using static ZalleDex.Helpers.Constants;

@@ -1,4 +1,4 @@
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;

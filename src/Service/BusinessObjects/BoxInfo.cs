@@ -1,5 +1,4 @@
-using ZalleDex.Helpers.Constants;
-using ZalleDex.Helpers.Extentions;
+using static ZalleDex.Helpers.Constants;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

@@ -1,10 +1,7 @@
-using ZalleDex.Helpers.Extentions;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
 
 namespace ZalleDex.Service.BusinessObjects
 {

@@ -1,4 +1,4 @@
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using System.Reflection;
 using System.Net;

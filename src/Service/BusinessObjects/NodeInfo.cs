@@ -1,4 +1,4 @@
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using System;
 using System.Linq;
@@ -508,7 +508,7 @@ namespace ZalleDex.Service.BusinessObjects
         public ImageSource NodeStatusIcon {
             get
             {
-                // Manual (MAN) and CNT states map to the fan level 1, 2 or 3 icons. None and every
+                // Manual (MAN) and CNT states map to the fan level 1, 2 or 3 icons. AUTO and every
                 // AUT state show auto.
                 if (_state == NodeTypes.NodeOperationState.MAN1)
                 {
@@ -522,7 +522,7 @@ namespace ZalleDex.Service.BusinessObjects
                 {
                     return ImageSource.FromFile("high.png");
                 }
-                else if (_state == NodeTypes.NodeOperationState.None || _state == NodeTypes.NodeOperationState.AUT1 || _state == NodeTypes.NodeOperationState.AUT2 || _state == NodeTypes.NodeOperationState.AUT3)
+                else if (_state == NodeTypes.NodeOperationState.AUTO || _state == NodeTypes.NodeOperationState.AUT1 || _state == NodeTypes.NodeOperationState.AUT2 || _state == NodeTypes.NodeOperationState.AUT3)
                 {
                     return ImageSource.FromFile("auto.png");
                 }

@@ -1,4 +1,4 @@
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 
@@ -15,6 +15,10 @@ namespace ZalleDex.Service.BusinessObjects
             get
             {
                 return _nodelist; 
+            }
+            set
+            {
+                _nodelist = ((JArray)value).ToObject<List<long>>();
             }
         }
     }

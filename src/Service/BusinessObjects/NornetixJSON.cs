@@ -1,7 +1,5 @@
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Service.BusinessObjects;
-using ZalleDex.Service.Helpers;
-using ZalleDex.Service.HttpRestService;
 using System;
 using System.Collections.Generic;
 using System.Linq;

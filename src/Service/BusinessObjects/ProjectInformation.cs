@@ -1,9 +1,6 @@
-using ZalleDex.Helpers.Extentions;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using System;
 using Xamarin.Forms;
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
 
 namespace ZalleDex.Service.BusinessObjects
 {

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ZalleDex.Service.BusinessObjects;
-using ZalleDex.Model;
 
 namespace ZalleDex.Service.DataAccessLayer
 {

@@ -1,6 +1,5 @@
 using ZalleDex.Models;
 using ZalleDex.Resources;
-using ZalleDex.Service.DataObjects;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

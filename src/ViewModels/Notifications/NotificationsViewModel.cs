@@ -1,8 +1,6 @@
 using ZalleDex.Controls.NornetixNotification;
 using ZalleDex.Helpers;
 using ZalleDex.Resources;
-using ZalleDex.Service.DataObjects;
-using Plugin.Settings;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using ZalleDex.Service;
 using ZalleDex.Service.BusinessObjects;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Xamarin.Forms;
 
 namespace ZalleDex.ViewModels.StatusAndControl {

@@ -7,9 +7,8 @@ using ZalleDex.ViewModels;
 using ZalleDex.Models;
 
 using Xamarin.Forms;
-using ZalleDex.Commands.StatusAndControl;
 using ZalleDex.Service.BusinessObjects;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using System.Collections.Generic;
 

@@ -6,9 +6,7 @@ using ZalleDex.ViewModels;
 using ZalleDex.Models;
 
 using Xamarin.Forms;
-using ZalleDex.Commands.StatusAndControl;
-using ZalleDex.Bluetooth;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Service.BusinessObjects;
 
 using ZalleDex.Resources;

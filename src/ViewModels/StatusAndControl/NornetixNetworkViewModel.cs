@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using System.Net.NetworkInformation;
 using ZalleDex.Service.BusinessObjects;
 

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using PCLStorage;
-using Plugin.Settings;
 using Xamarin.Forms;
 using ZalleDex.Helpers;
 using ZalleDex.Service.BusinessObjects;
-using ZalleDex.Service.DataObjects;
 
 namespace ZalleDex.ViewModels.StatusAndControl
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Xamarin.Forms;
 using System.Linq;
 using Acr.UserDialogs;
@@ -50,12 +50,12 @@ namespace ZalleDex.ViewModels.StatusAndControl
         {
             await ExecuteLoadCommand(() =>
             {
-                // The box is the node whose address equals NodeAddresses.BOX; null entries in the
+                // The box is the node whose address equals MainNode.Box; null entries in the
                 // node list are skipped.
                 BoxNode = NornetixService.Instance.NornetixJSON.Nodes?.FirstOrDefault(w => w != null &&
                                                                                   w.node == (Int32)
-                                                                                      Constants.NodeTypes
-                                                                                          .NodeAddresses.BOX);
+                                                                                      MainNode
+                                                                                          .Box);
                 BoxTitle = BoxNode?.location ?? string.Empty;
                 BoxDescription = NornetixService.Instance.NornetixJSON.BoxDescription;
 
@@ -86,7 +86,7 @@ namespace ZalleDex.ViewModels.StatusAndControl
 
                 // BoxNode is dereferenced without a null check, so a JSON with no box node throws
                 // here, unlike the title above, which copes with null.
-                UnoccupiedSetting = BoxNode.state == (Int32) Constants.NodeTypes.NodeOperationState.EMPT;
+                UnoccupiedSetting = (Int32)(NodeTypes.NodeOperationState)BoxNode.state == (Int32) NodeTypes.NodeOperationState.EMPT;
                 NightBoost = (NornetixService.Instance.NornetixJSON.BoxConfig.NightBoost.Active.Val == 1);
             });
         }

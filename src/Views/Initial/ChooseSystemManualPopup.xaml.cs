@@ -3,7 +3,7 @@ using System;
 using System.Text.RegularExpressions;
 using Acr.UserDialogs;
 using ZalleDex.Behaviors;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Renderers;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;

@@ -1,6 +1,6 @@
 using System;
 using Acr.UserDialogs;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.Service;
 using Rg.Plugins.Popup.Extensions;

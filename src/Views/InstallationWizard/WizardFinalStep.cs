@@ -1,8 +1,7 @@
 using System;
 
 using Xamarin.Forms;
-using ZalleDex.Helpers.Elements;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Acr.UserDialogs;
 using ZalleDex.Resources;
 using ZalleDex.Controls.LayoutWizard;

@@ -8,7 +8,7 @@ using ZalleDex.Controls.LayoutWizard;
 using ZalleDex.Controls.WizardContentPage;
 using ZalleDex.Extensions;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.ViewCells;
 using ZalleDex.ViewModels.InstallationWizard;

@@ -9,7 +9,6 @@ using ZalleDex.Controls.WizardContentPage;
 using ZalleDex.Extensions;
 using ZalleDex.Helpers;
 using static ZalleDex.Helpers.Constants;
-using ZalleDex.Properties;
 using ZalleDex.Resources;
 using ZalleDex.Service.BusinessObjects;
 using ZalleDex.ViewModels.InstallationWizard;

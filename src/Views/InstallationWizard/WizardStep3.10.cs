@@ -4,7 +4,7 @@ using Acr.UserDialogs;
 using ZalleDex.Controls;
 using ZalleDex.Converters;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.Resources;
 using Plugin.Connectivity;

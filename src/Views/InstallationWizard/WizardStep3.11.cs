@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using System.Ducobox.Api.JSON;
 using ZalleDex.Controls;
 using ZalleDex.Controls.Badge;
 using ZalleDex.Controls.WizardContentPage;
@@ -8,7 +7,7 @@ using ZalleDex.Models;
 using ZalleDex.Resources;
 using ZalleDex.Helpers;
 using ZalleDex.Converters;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using Xamarin.Forms;
 
 namespace ZalleDex.Views.InstallationWizard

@@ -8,7 +8,6 @@ using Forms9Patch;
 using Acr.UserDialogs;
 
 using ZalleDex.Controls.WizardContentPage;
-using ZalleDex.Controls.WizardLayout;
 using ZalleDex.Helpers;
 using ZalleDex.Service;
 using ZalleDex.Service.BusinessObjects;

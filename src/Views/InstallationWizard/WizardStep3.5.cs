@@ -7,7 +7,6 @@ using ZalleDex.Controls.LayoutWizard;
 using ZalleDex.Controls.WizardContentPage;
 using ZalleDex.Converters;
 using ZalleDex.Helpers;
-using ZalleDex.Listeners;
 using ZalleDex.Models;
 using ZalleDex.Renderers;
 using ZalleDex.Resources;
@@ -16,7 +15,6 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using static ZalleDex.Helpers.Constants;
 using Application = Xamarin.Forms.Application;
-using static ZalleDex.App;
 
 namespace ZalleDex.Views.InstallationWizard
 {

@@ -10,19 +10,12 @@ using ZalleDex.Helpers;
 using ZalleDex.Controls.Badge;
 using ZalleDex.Resources;
 using ZalleDex.Models;
-using ZalleDex.ApiServices;
 using Xamarin.Forms;
 using static ZalleDex.Helpers.Constants;
 using ZalleDex.Converters;
-using ZalleDex.Controls.WizardContentPage.CustomElements;
-using ZalleDex.Enumerations;
-using ZalleDex.Enumerations.Mobile;
-using ZalleDex.Views.ProgrammingPeriod;
 using Acr.UserDialogs;
 using ZalleDex.ViewModels;
 using Rg.Plugins.Popup.Services;
-using ZalleDex.Controls.WizardContentPage.Popup;
-using ZalleDex.Helpers.Enumerations;
 
 namespace ZalleDex.Views.InstallationWizard
 {

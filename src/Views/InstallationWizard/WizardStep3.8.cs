@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Acr.UserDialogs;
-using ZalleDex.Behaviour;
 using ZalleDex.Controls;
 using ZalleDex.Controls.Badge;
 using ZalleDex.Controls.CustomLabel;
@@ -10,13 +9,10 @@ using ZalleDex.Controls.LayoutWizard;
 using ZalleDex.Controls.WizardContentPage;
 using ZalleDex.Converters;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.Service.BusinessObjects;
 using ZalleDex.Triggers;
-using ZalleDex.ViewModels.Ducobox.Settings;
-using ZalleDex.Views.Generic.Popups;
-using Plugin.Settings;
 
 using Xamarin.Forms;
 

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using ZalleDex.Controls.Badge;
 using ZalleDex.Controls.LayoutWizard;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.Renderers;
 using ZalleDex.Resources;

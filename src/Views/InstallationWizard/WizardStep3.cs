@@ -5,7 +5,7 @@ using System;
                 using ZalleDex.Controls.LayoutWizard;
                 using ZalleDex.Controls.WizardContentPage;
                 using ZalleDex.Helpers;
-                using ZalleDex.Helpers.Constants;
+                using static ZalleDex.Helpers.Constants;
                 using ZalleDex.Extensions;
                 using ZalleDex.Models;
                 using ZalleDex.Resources;

@@ -63,7 +63,7 @@ namespace ZalleDex.Views.InstallationWizard
 		{
 			// The second argument differs only for Belgium, which is also the only country whose
 			// flow for every vent is checked in sub-step B.
-			if (NornetixService.Instance.GetCountry == Country.Belgium)
+			if (NornetixService.Instance.GetCountry == Constants.BoxTypes.BoxSettingsCountry.Belgium)
 			{
 				Content = wizardLayout = new LayoutWizard(Constants.WizardStepType.CalibrationControl, 3, this);
 			}
@@ -168,7 +168,7 @@ namespace ZalleDex.Views.InstallationWizard
 					// Check for all exhaust vents to have been measured
 					foreach (var zone in ZoneList)
 					{
-						if (NornetixService.Instance.GetCountry == Country.Belgium)
+						if (NornetixService.Instance.GetCountry == Constants.BoxTypes.BoxSettingsCountry.Belgium)
 						{
 							foreach (var exhaustVent in zone.ExhaustVents)
 							{

@@ -56,7 +56,7 @@ namespace ZalleDex.Views.InstallationWizard
 
                 StepAEnergy();
             }
-            else if (NornetixService.Instance.IsEnergy == false && NornetixService.Instance.GetCountry == Constants.BoxCountries.NL)
+            else if (NornetixService.Instance.IsEnergy == false && NornetixService.Instance.GetCountry == Constants.BoxTypes.BoxSettingsCountry.TheNetherlands)
             {
                 Content = wizardLayout = new Controls.LayoutWizard.LayoutWizard(Constants.WizardStepType.HomeSettings, 1, this);
 
@@ -106,7 +106,7 @@ namespace ZalleDex.Views.InstallationWizard
                     {
                         // In the NL flow badge A is the project details screen, so Next ends the
                         // wizard straight away, with no occupant or building settings saved.
-                        if (!NornetixService.Instance.IsEnergy && NornetixService.Instance.GetCountry == Constants.BoxCountries.NL)
+                        if (!NornetixService.Instance.IsEnergy && NornetixService.Instance.GetCountry == Constants.BoxTypes.BoxSettingsCountry.TheNetherlands)
                         {
                             await WizardCompleted();
                         }
@@ -376,7 +376,7 @@ namespace ZalleDex.Views.InstallationWizard
                 stackBtn.Children.Add(btnBack);
                 stackBtn.Children.Add(btnStepNext);
             }
-            else if (!NornetixService.Instance.IsEnergy && NornetixService.Instance.GetCountry == Constants.BoxCountries.NL)
+            else if (!NornetixService.Instance.IsEnergy && NornetixService.Instance.GetCountry == Constants.BoxTypes.BoxSettingsCountry.TheNetherlands)
             { 
                 wizardLayout.SelectedBadge = Constants.WizardStepBadgeType.A;
                

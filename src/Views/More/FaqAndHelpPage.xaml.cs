@@ -2,7 +2,7 @@ using System;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.Controls.Navigation;
 using static ZalleDex.Controls.Navigation.TitleBar;

@@ -1,7 +1,7 @@
 using ZalleDex.Controls.MenuLayout;
 using ZalleDex.Extensions;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.Resources;
 using ZalleDex.Renderers;

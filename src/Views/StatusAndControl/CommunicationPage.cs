@@ -6,7 +6,7 @@ using Acr.UserDialogs;
 using ZalleDex.Controls.Badge;
 using ZalleDex.Controls.MenuLayout;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.ViewCells;
 using ZalleDex.ViewModels.StatusAndControl;

@@ -2,8 +2,7 @@ using ZalleDex.Controls;
 using ZalleDex.Controls.MeasurementDevice;
 using ZalleDex.Controls.Navigation;
 using ZalleDex.Helpers;
-using ZalleDex.Helpers.Constants;
-using ZalleDex.RestAPI;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.Service.BusinessObjects;
 using Forms9Patch;
@@ -113,7 +112,7 @@ namespace ZalleDex.Views.StatusAndControl
             // Only Belgium has a format hint for the company number.
             switch (NornetixService.Instance.GetCountry)
             {
-                case Country.Belgium:
+                case BoxTypes.BoxSettingsCountry.Belgium:
                     companyNumberPlaceholder = "BE xxxx.xxx.xxx - xx.xx.xx";
                     break;
 
@@ -187,7 +186,7 @@ namespace ZalleDex.Views.StatusAndControl
             group.Children.Add(installerNameRow);
             // The reporter row is shown only for Belgium; other countries see three rows in this
             // group.
-            if (NornetixService.Instance.GetCountry == Country.Belgium)
+            if (NornetixService.Instance.GetCountry == BoxTypes.BoxSettingsCountry.Belgium)
                 group.Children.Add(ventilationReporterRow);
 
             var group2 = new Forms9Patch.StackLayout()

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Models;
 using ZalleDex.Service.BusinessObjects;
 using ZalleDex.ViewModels.StatusAndControl;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
-using ZalleDex.Exceptions;
-using ZalleDex.Base;
 
 namespace ZalleDex.Views.StatusAndControl
 {

@@ -6,10 +6,9 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using Acr.UserDialogs;
-using ZalleDex.Service.Enums;
 
 namespace ZalleDex.Views.StatusAndControl
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Acr.UserDialogs;
 using ZalleDex.Extensions;
-using ZalleDex.Helpers.Constants;
+using static ZalleDex.Helpers.Constants;
 using ZalleDex.Resources;
 using ZalleDex.Service.BusinessObjects;
 using ZalleDex.ViewModels.StatusAndControl;

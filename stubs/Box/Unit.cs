@@ -183,7 +183,6 @@ public class Unit
         switch (path)
         {
             case "/nodesetoperstate":
-                value = value == "Unoccupied" ? "EMPT" : value == "Manual" ? "AUTO" : value;
                 if (info == null || !States.Contains(value))
                     return false;
                 var config = node["config"];

@@ -136,6 +136,14 @@ namespace ZalleDex.Helpers
         }
 
         /// <summary>
+        /// Bounds of the fan speed (percent) that the wizard lets the installer set.
+        /// </summary>
+        public static class BoxConstants
+        {
+            public const int WizardFanSpeedMin = 0, WizardFanSpeedMax = 100;
+        }
+
+        /// <summary>
         /// This class only groups box-related enums. Each enum's integer value is the code it
         /// stands for, Description holds a label or resource key, and Value holds a display string
         /// or resource key.

@@ -124,8 +124,8 @@ namespace ZalleDex.ViewCells
             {
                 // Only node 1 is renamed; both its info and config must exist, or nothing is
                 // changed or saved.
-                var nodeInfo = Service.NornetixService.Instance.NornetixJSONList.Profiles[SystemItem.SystemUniqueID].Nodes?.Find(w => w.node == 1);
-                var nodeconfig = Service.NornetixService.Instance.NornetixJSONList.Profiles[SystemItem.SystemUniqueID].NodeConfigs?.Find(w => w.node == 1);
+                var nodeInfo = NornetixService.Instance.NornetixJSONList.Profiles[SystemItem.SystemUniqueID].Nodes?.Find(w => w.node == 1);
+                var nodeconfig = NornetixService.Instance.NornetixJSONList.Profiles[SystemItem.SystemUniqueID].NodeConfigs?.Find(w => w.node == 1);
 
                 // Kept so a failed save can restore the name in both models and in the editor.
                 string oldValue = nodeInfo?.location;
@@ -137,9 +137,9 @@ namespace ZalleDex.ViewCells
 
                                 // Offline, the new name stays in local memory only and the user is
                                 // told so.
-                                if (Service.NornetixService.Instance.isOnline)
+                                if (NornetixService.Instance.isOnline)
                                 {
-                                    if (!await Service.NornetixService.Instance.SaveNodeConfig(nodeconfig, ModelTypes.NodeConfig.Location))
+                                    if (!await NornetixService.Instance.SaveNodeConfig(nodeconfig, ModelTypes.NodeConfig.Location))
                                     {
                                         nodeInfo.location = oldValue;
                                         nodeconfig.Location = oldValue;

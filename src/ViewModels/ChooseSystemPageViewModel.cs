@@ -100,7 +100,7 @@ namespace ZalleDex.ViewModels
                 {
                     // Saved profiles are read first; discovered boxes are then merged into this
                     // list by serial number.
-                    List<SystemItem> listItems = await NornetixService.Instance.GetSystemItems(onlyOnline: false, fileLoaded: true);
+                    List<SystemItem> listItems = await NornetixService.Instance.GetSystemItems(onlineCheck: false, isInitOnlineCheck: true);
                     IReadOnlyList<IZeroconfHost> hosts = await ZeroconfResolver.ResolveAsync("_http._tcp.local.");
 
                     foreach (IZeroconfHost host in hosts)

@@ -59,11 +59,11 @@ namespace ZalleDex.Views
 
             // This replaces the margin set on creation. The bottom margin drops to 0 for battery
             // units so the battery warning sits directly under the header.
-            header.Margin = new Thickness(0, Device.RuntimePlatform == "iOS" ? 40 : 20, 0, (nodes.Count > 1 && nodes[1].NodeInfo.devtype == (int)NodeTypes.NodeDeviceType.UCBAT) ? 0 : 20);
+            header.Margin = new Thickness(0, Device.RuntimePlatform == "iOS" ? 40 : 20, 0, (nodes.Count > 1 && (int)(NodeTypes.NodeDeviceType)nodes[1].NodeInfo.devtype == (int)NodeTypes.NodeDeviceType.UCBAT) ? 0 : 20);
 
             layout.Children.Add(mainLayout);
             layout.Children.Add(header);
-            if (nodes.Count > 1 && nodes[1].NodeInfo.devtype == (int)NodeTypes.NodeDeviceType.UCBAT)
+            if (nodes.Count > 1 && (int)(NodeTypes.NodeDeviceType)nodes[1].NodeInfo.devtype == (int)NodeTypes.NodeDeviceType.UCBAT)
                 layout.Children.Add(batteryMessage);
             layout.Children.Add(new ConnectionsGraph(nodes));
 
@@ -85,7 +85,7 @@ namespace ZalleDex.Views
             nodes.Add(focusNode);
             nodes.Add(component);
 
-            if (component.NodeInfo.netw == (int)NodeTypes.NodeNetwork.RF)
+            if ((int)(NodeTypes.NodeNetwork)component.NodeInfo.netw == (int)NodeTypes.NodeNetwork.RF)
             {
                 // When location is empty, the official name and node number stand in for it, as in
                 // "Name (5)".
@@ -100,9 +100,9 @@ namespace ZalleDex.Views
 
             // A relay is added only for a radio component whose hop_via differs from its own addr.
             // Otherwise the component links straight to node 1.
-            if (component.NodeInfo.addr != component.NodeInfo.hop_via && component.NodeInfo.netw == (int)NodeTypes.NodeNetwork.RF)
+            if (component.NodeInfo.addr != component.NodeInfo.hop_via && (int)(NodeTypes.NodeNetwork)component.NodeInfo.netw == (int)NodeTypes.NodeNetwork.RF)
             {
-                ConnectionsGraph.Component hopComponent = NornetixService.Instance.NornetixJSON.Nodes?.Where(x => x.addr == component.NodeInfo.hop_via && x.netw == (int)NodeTypes.NodeNetwork.RF).Select(s => new ConnectionsGraph.Component { NodeInfo = s }).FirstOrDefault();
+                ConnectionsGraph.Component hopComponent = NornetixService.Instance.NornetixJSON.Nodes?.Where(x => x.addr == component.NodeInfo.hop_via && (int)(NodeTypes.NodeNetwork)x.netw == (int)NodeTypes.NodeNetwork.RF).Select(s => new ConnectionsGraph.Component { NodeInfo = s }).FirstOrDefault();
                 nodes.Add(hopComponent);
             }
 
@@ -134,7 +134,7 @@ namespace ZalleDex.Views
             ConnectionStrength state = ConnectionStrength.None;
             // For netw 0, only cerr is used and dBmValue is ignored. A cerr of 10 gives None, 1 to
             // 9 gives Weak, and 0 gives Good. Any value outside 0 to 10 leaves None.
-            if (component.NodeInfo.netw == 0)
+            if ((int)(NodeTypes.NodeNetwork)component.NodeInfo.netw == 0)
             {
                 if (component.NodeInfo.cerr == 10)
                     state = ConnectionStrength.None;
@@ -143,7 +143,7 @@ namespace ZalleDex.Views
                 else if (component.NodeInfo.cerr == 0)
                     state = ConnectionStrength.Good;
             }
-            else if (component.NodeInfo.netw == (int)NodeTypes.NodeNetwork.RF)
+            else if ((int)(NodeTypes.NodeNetwork)component.NodeInfo.netw == (int)NodeTypes.NodeNetwork.RF)
             {
                 // Below -95 is Bad and above -85 is Good. -95 to -85 inclusive is Weak.
                 if (dBmValue < -95)
@@ -157,7 +157,7 @@ namespace ZalleDex.Views
                 // cerr, and every other device shows None.
                 if (component.NodeInfo.rssi_n2m == 00 && component.NodeInfo.rssi_n2h == 255)
                 {
-                    if (component.NodeInfo.devtype == (int)NodeTypes.NodeDeviceType.UCBAT)
+                    if ((int)(NodeTypes.NodeDeviceType)component.NodeInfo.devtype == (int)NodeTypes.NodeDeviceType.UCBAT)
                     {
                         if (component.NodeInfo.cerr == 10)
                             state = ConnectionStrength.Bad;

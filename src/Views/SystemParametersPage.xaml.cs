@@ -316,10 +316,10 @@ namespace ZalleDex.Views
         {
             return await SetOption(async () =>
             {
-                // Turning the switch off always sets Manual, not whatever state was active before.
+                // Turning the switch off always sets AUTO, not whatever state was active before.
                 Constants.NodeTypes.NodeOperationState state = active ?
-                    Constants.NodeTypes.NodeOperationState.Unoccupied :
-                    Constants.NodeTypes.NodeOperationState.Manual;
+                    Constants.NodeTypes.NodeOperationState.EMPT :
+                    Constants.NodeTypes.NodeOperationState.AUTO;
                 return await NornetixService.Instance.SetOperationState(1, state);
             });
         }

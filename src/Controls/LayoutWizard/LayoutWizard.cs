@@ -156,7 +156,7 @@ namespace ZalleDex.Controls.LayoutWizard
             };
 
             Nav = new NavigationController();
-            Layout.Children.Add(Nav.CreateNav(page, TitleBar.BarBtnEnum.bbLeftRight, AppResources.WizardPageTitle));
+            Layout.Children.Add(Nav.CreateNav(page, TitleBar.BarBtnEnum.bbLeftRight, AppResources.WizardPageTitle, NornetixColor.Green));
 
             var Steps = new Grid
             {

@@ -83,10 +83,10 @@ namespace ZalleDex.Views.InstallationWizard
             };
             stackButtonQuit.Children.Add(buttonQuit);
 
-            grid.Children.Add(labelTitle, column: 0, row: 0);
-            grid.Children.Add(labelSubTitle, column: 0, row: 1);
-            grid.Children.Add(stackButtonGenReport, column: 0, row: 2);
-            grid.Children.Add(stackButtonQuit, column: 0, row: 3);
+            grid.Children.Add(labelTitle, 0, 0);
+            grid.Children.Add(labelSubTitle, 0, 1);
+            grid.Children.Add(stackButtonGenReport, 0, 2);
+            grid.Children.Add(stackButtonQuit, 0, 3);
 
             scrollView.Content = grid;
         }

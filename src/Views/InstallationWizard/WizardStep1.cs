@@ -252,7 +252,7 @@ namespace ZalleDex.Views.InstallationWizard
             var imgRefresh = new Xamarin.Forms.Image
             {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
-                Source = ImageSource.FromFile("refresh.png"),
+                Source = Xamarin.Forms.ImageSource.FromFile("refresh.png"),
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center
 

@@ -12,7 +12,7 @@ using Xamarin.Forms;
 
 namespace ZalleDex.Views.InstallationWizard
 {
-    public partial class WizardStep3 : WizardContentPage.WizardContentPage
+    public partial class WizardStep3 : Controls.WizardContentPage.WizardContentPage
     {
         private async Task ObtainFlowDelivery()
         {
@@ -81,7 +81,7 @@ namespace ZalleDex.Views.InstallationWizard
                     // The new value is written into the shared configuration model at once, so
                     // whatever later reads NornetixJSON sees the installer's latest choice without
                     // an explicit save here.
-                    NornetixService.Instance.NornetixJSON.BoxConfig.FanFlow.CalibPoutMax.Val = FanSpeed;
+                    NornetixService.Instance.NornetixJSON.BoxConfig.Energy.CalibPoutMax.Val = FanSpeed;
                     // FanSpeed is raised by name because the label below binds to "FanSpeed" with
                     // this page as its source. Renaming the property means changing this string
                     // and the binding together.
@@ -104,7 +104,7 @@ namespace ZalleDex.Views.InstallationWizard
                 {
                     FanSpeed -= 1;
 
-                    NornetixService.Instance.NornetixJSON.BoxConfig.FanFlow.CalibPoutMax.Val = FanSpeed;
+                    NornetixService.Instance.NornetixJSON.BoxConfig.Energy.CalibPoutMax.Val = FanSpeed;
                     OnPropertyChanged("FanSpeed");
                 }
             };

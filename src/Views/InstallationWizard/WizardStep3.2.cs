@@ -265,7 +265,7 @@ namespace ZalleDex.Views.InstallationWizard
                             {
                                 // After zone 1 pressure the next step is zone 2; after any other
                                 // type the wizard goes back to zone 1.
-                                if (ptype == EnergyCalibType.zoneOne)
+                                if (ptype == EnergyCalibType.sup1)
                                     StepDEnergy_PressureZone2();
                                 else
                                     StepDEnergy_PressureZone1();

@@ -41,7 +41,7 @@ namespace ZalleDex.Views.InstallationWizard
             // unit.
             this.NumberOfValves = NornetixService.Instance.NornetixJSON.Nodes.Where((NodeInfo node) =>
             {
-                return node.devtype.IsValve();
+                return ((NodeTypes.NodeDeviceType)node.devtype).IsValve();
             }).Count();
 
             // On tablets the progress bar row sizes to its content instead of taking a star share.

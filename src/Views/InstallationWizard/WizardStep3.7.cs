@@ -62,11 +62,7 @@ namespace ZalleDex.Views.InstallationWizard
 
         private async Task RenderPressureZonesEnergyCalib(EnergyCalibType ptype)
         {
-            // These bounds come from the minimum calibration flow and the box's nominal flow. The
-            // plus and minus badges here do not use them; they clamp to the Min and Max of the
-            // selected config parameter instead.
-            minInputValue = (int)NornetixJSONModel.NornetixJSONModel.MIN_CALIB_FLOW;
-            maxInputValue = NornetixService.Instance.NornetixJSON.Box.Info.NomVentFlow;
+            // The plus and minus badges clamp to the Min and Max of the selected config parameter.
             try
             {
                 int maxCalibValue;
@@ -294,7 +290,7 @@ namespace ZalleDex.Views.InstallationWizard
                 lblSpeed.FontSize = 36;
                 // The binding reads FanSpeed from the page. Each tap must raise
                 // OnPropertyChanged("FanSpeed"), or the label keeps its old value.
-                lblSpeed.SetBinding(Label.TextProperty, new Binding("FanSpeed", BindingMode.OneWay, new IntToPascalConverter()));
+                lblSpeed.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding("FanSpeed", BindingMode.OneWay, new IntToPascalConverter(), source: this));
 
                 // A PWM percentage of 0 shows no text at all, rather than a "0" reading beside the
                 // pressure.
@@ -315,9 +311,9 @@ namespace ZalleDex.Views.InstallationWizard
                 lblPercentage.HorizontalOptions = LayoutOptions.Center;
                 lblPercentage.HorizontalTextAlignment = TextAlignment.Center;
                 lblPercentage.Lines = 2;
-                lblPercentage.SetBinding(Label.TextProperty, new Binding("SpeedPercentageText", BindingMode.OneWay));
+                lblPercentage.SetBinding(Xamarin.Forms.Label.TextProperty, new Binding("SpeedPercentageText", BindingMode.OneWay, source: this));
 
-                StackLayout st = new StackLayout()
+                Xamarin.Forms.StackLayout st = new Xamarin.Forms.StackLayout()
                 {
                     Orientation = StackOrientation.Horizontal,
                     VerticalOptions = LayoutOptions.CenterAndExpand,

@@ -59,14 +59,14 @@ namespace ZalleDex.Views.StatusAndControl
                 BackgroundColor = Color.Transparent
             };
 
-            badgeAll = Helpers.Controls.CreateBadge(80, 16, string.Format(Resources.AppResources.CommunicationPageBadgeAll, totalValue), NornetixColor.Green, LayoutOptions.Center);
+            badgeAll = Helpers.Controls.CreateBadge(80, 16, string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeAll, totalValue), NornetixColor.Green, LayoutOptions.Center);
             badgeAll.HeightRequest = 80; badgeAll.WidthRequest = 80;
             badgeAll.Tapped += (s, e) =>
             {
                 type = NodeTypes.NodeNetwork.ALL;
                 // labelSecondTitle is assigned further down the constructor; that is fine because
                 // taps only arrive once construction has finished.
-                labelSecondTitle.Text = string.Format(Resources.AppResources.CommunicationPageBadgeAllTitle, totalValue);
+                labelSecondTitle.Text = string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeAllTitle, totalValue);
                 badgeAll.BoxColor = NornetixColor.Green;
                 // Every badge except the tapped one goes back to gray, so exactly one badge is
                 // green.
@@ -75,24 +75,24 @@ namespace ZalleDex.Views.StatusAndControl
             };
             badgeList.Add(badgeAll);
 
-            badgeRF = Helpers.Controls.CreateBadge(80, 16, string.Format(Resources.AppResources.CommunicationPageBadgeRF, rfValue), NornetixColor.ButtonGray, LayoutOptions.Center);
+            badgeRF = Helpers.Controls.CreateBadge(80, 16, string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeRF, rfValue), NornetixColor.ButtonGray, LayoutOptions.Center);
             badgeRF.HeightRequest = 80; badgeRF.WidthRequest = 80;
             badgeRF.Tapped += (s, e) =>
             {
                 type = NodeTypes.NodeNetwork.RF;
-                labelSecondTitle.Text = string.Format(Resources.AppResources.CommunicationPageBadgeRFTitle, rfValue);
+                labelSecondTitle.Text = string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeRFTitle, rfValue);
                 badgeRF.BoxColor = NornetixColor.Green;
                 badgesDefaultColor(badgeRF);
                 loadListViewComponents();
             };
             badgeList.Add(badgeRF);
 
-            badgeWired = Helpers.Controls.CreateBadge(80, 16, string.Format(Resources.AppResources.CommunicationPageBadgeWired, WiredValue), NornetixColor.ButtonGray, LayoutOptions.Center);
+            badgeWired = Helpers.Controls.CreateBadge(80, 16, string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeWired, WiredValue), NornetixColor.ButtonGray, LayoutOptions.Center);
             badgeWired.HeightRequest = 80; badgeWired.WidthRequest = 80;
             badgeWired.Tapped += (s, e) =>
             {
                 type = NodeTypes.NodeNetwork.WI;
-                labelSecondTitle.Text = string.Format(Resources.AppResources.CommunicationPageBadgeWiredTitle, WiredValue);
+                labelSecondTitle.Text = string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeWiredTitle, WiredValue);
                 badgeWired.BoxColor = NornetixColor.Green;
                 badgesDefaultColor(badgeWired);
                 loadListViewComponents();
@@ -115,7 +115,7 @@ namespace ZalleDex.Views.StatusAndControl
             // type was set to ALL above, so this always picks the All title at construction.
             labelSecondTitle = new Forms9Patch.Label
             {
-                HtmlText = type == NodeTypes.NodeNetwork.ALL ? string.Format(Resources.AppResources.CommunicationPageBadgeAllTitle, totalValue) : type == NodeTypes.NodeNetwork.RF ? string.Format(Resources.AppResources.CommunicationPageBadgeRFTitle, rfValue) : string.Format(Resources.AppResources.CommunicationPageBadgeWired, WiredValue),
+                HtmlText = type == NodeTypes.NodeNetwork.ALL ? string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeAllTitle, totalValue) : type == NodeTypes.NodeNetwork.RF ? string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeRFTitle, rfValue) : string.Format(ZalleDex.Resources.AppResources.CommunicationPageBadgeWired, WiredValue),
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 22,
                 TextColor = NornetixColor.Green,
@@ -159,18 +159,18 @@ namespace ZalleDex.Views.StatusAndControl
                 // on other platforms uses the stack directly.
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    MenuLayout menu = new MenuLayout(new ScrollView { Margin = new Thickness(0, 5, 0, 0), Content = bodyStack }, this, Resources.AppResources.CommunicationPageTitle, NornetixColor.Black, PageSegmentUserType.InstallerUser);
+                    MenuLayout menu = new MenuLayout(new ScrollView { Margin = new Thickness(0, 5, 0, 0), Content = bodyStack }, this, ZalleDex.Resources.AppResources.CommunicationPageTitle, NornetixColor.Black, PageSegmentUserType.InstallerUser);
                     Content = menu;
                 }
                 else
                 {
-                    MenuLayout menu = new MenuLayout(bodyStack, this, Resources.AppResources.CommunicationPageTitle, NornetixColor.Black, PageSegmentUserType.InstallerUser);
+                    MenuLayout menu = new MenuLayout(bodyStack, this, ZalleDex.Resources.AppResources.CommunicationPageTitle, NornetixColor.Black, PageSegmentUserType.InstallerUser);
                     Content = menu;
                 }
             }
             else
             {
-                MenuLayout menu = new MenuLayout(new ScrollView { Margin = new Thickness(0, 5, 0, 0), Content = bodyStack }, this, Resources.AppResources.CommunicationPageTitle, NornetixColor.Black, PageSegmentUserType.InstallerUser);
+                MenuLayout menu = new MenuLayout(new ScrollView { Margin = new Thickness(0, 5, 0, 0), Content = bodyStack }, this, ZalleDex.Resources.AppResources.CommunicationPageTitle, NornetixColor.Black, PageSegmentUserType.InstallerUser);
                 Content = menu;
             }
 
@@ -184,7 +184,7 @@ namespace ZalleDex.Views.StatusAndControl
                 return;
 
             // The dialog stays up until the detail page has been pushed.
-            using (UserDialogs.Instance.Loading(Resources.AppResources.ApplicationLoading))
+            using (UserDialogs.Instance.Loading(ZalleDex.Resources.AppResources.ApplicationLoading))
             {
                 var detailPage = new CommunicationDetailPage(((Communication)e.Item).NodeID);
                 NavigationPage.SetHasNavigationBar(detailPage, false);
@@ -218,7 +218,7 @@ namespace ZalleDex.Views.StatusAndControl
 
             // The loading dialog is disposed after the await, so it stays up until the items
             // arrive, and it is also closed if the load throws.
-            using (UserDialogs.Instance.Loading(Resources.AppResources.ApplicationLoading))
+            using (UserDialogs.Instance.Loading(ZalleDex.Resources.AppResources.ApplicationLoading))
             {
                 // Loads with the current type field, so the badge handlers must set type before
                 // calling this.

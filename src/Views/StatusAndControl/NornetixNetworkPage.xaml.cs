@@ -178,7 +178,7 @@ namespace ZalleDex.Views.StatusAndControl
             MasterLabel.SubtitleText = ViewModel.Master.SubTitle;
 
 			//Refresh network listview
-			var listViewPairComponents = NornetixService.Instance.GetPairComponentsList();
+			var listViewPairComponents = NornetixService.Instance.GetPairComponentsList(false);
 			if (listViewPairComponents == null)
 			{
 				ViewModel.ListViewPairComponents = new System.Collections.ObjectModel.ObservableCollection<PairComponents>();

@@ -17,7 +17,7 @@ using System.Timers;
 namespace ZalleDex.Views.StatusAndControl
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CalibrationPage_old : ContentPage
+    public partial class CalibrationPage : ContentPage
     {
         private ListView listView;
 
@@ -27,7 +27,7 @@ namespace ZalleDex.Views.StatusAndControl
         /// </summary>
         CalibrationViewModel ViewModel => (BindingContext as CalibrationViewModel);
 
-        public CalibrationPage_old()
+        public CalibrationPage()
         {
             InitializeComponent();
 

@@ -4,8 +4,12 @@ using System.Globalization;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
 using Xamarin.Forms;
+using ZalleDex.Controls.MenuLayout;
+using ZalleDex.Interfaces;
 using ZalleDex.Models;
 using ZalleDex.Resources;
+using ZalleDex.Views;
+using ZalleDex.Views.StatusAndControl;
 using static ZalleDex.Helpers.Constants;
 
 namespace ZalleDex
@@ -16,6 +20,15 @@ namespace ZalleDex
     /// </summary>
     public class App : Application
     {
+        /// <summary>Starts in the phone's language, on the choice of profile.</summary>
+        public App()
+        {
+            var localize = DependencyService.Get<ILocalize>();
+            AppResources.Culture = localize.GetCurrentCultureInfo();
+            localize.SetLocale(AppResources.Culture);
+            MainPage = new NavigationPage(new ChooseProfilePage());
+        }
+
         /// <summary>Pixel density of the screen, as the platform reports it.</summary>
         public static double DisplayScaleFactor => Device.Info.ScalingFactor;
 
@@ -50,6 +63,20 @@ namespace ZalleDex
         private static async void RefreshAsync()
         {
             await NornetixService.Instance.RefreshFile();
+            var page = (Current?.MainPage as NavigationPage)?.CurrentPage;
+            switch (page)
+            {
+                case ZonesPage zonesPage:
+                    zonesPage.RefreshZones();
+                    break;
+                case NornetixNetworkPage networkPage:
+                    networkPage.RefreshNetwork();
+                    break;
+                case CommunicationDetailPage detailPage:
+                    detailPage.RefreshInformation();
+                    break;
+            }
+            ((page as ContentPage)?.Content as MenuLayout)?.RefreshInformation();
         }
 
         private static Task ShowAlert(string title, string message)

@@ -139,6 +139,8 @@ namespace ZalleDex.ViewCells
                                 // told so.
                                 if (NornetixService.Instance.isOnline)
                                 {
+                                    Network.BoxNetworkIPAddress = SystemItem.SystemIP;
+                                    Network.BoxUniqueID = SystemItem.SystemUniqueID;
                                     if (!await NornetixService.Instance.SaveNodeConfig(nodeconfig, ModelTypes.NodeConfig.Location))
                                     {
                                         nodeInfo.location = oldValue;

@@ -145,7 +145,7 @@ namespace ZalleDex.Views
                 // An empty or whitespace-only filter restores the full list.
                 if (string.IsNullOrWhiteSpace(e.NewTextValue))
                 {
-                    listView.ItemsSource = ViewModel.SystemItems;
+                    listView.SetBinding(ListView.ItemsSourceProperty, "SystemItems");
                 }
                 else
                 {

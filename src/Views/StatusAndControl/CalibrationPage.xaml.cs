@@ -33,7 +33,7 @@ namespace ZalleDex.Views.StatusAndControl
 
             // The alert is only queued here, and the constructor goes on to build the page. The
             // user is sent to the system configuration page only after they dismiss the alert.
-            if (!NornetixService.Instance.NornetixJSON.Box.Calibration.CalibIsValid)
+            if (NornetixService.Instance.NornetixJSON.Box.Calibration?.CalibIsValid == false)
             {
                 // BeginInvokeOnMainThread is used because a constructor cannot await. It also
                 // defers the alert until after the page has been constructed and pushed.
@@ -50,7 +50,7 @@ namespace ZalleDex.Views.StatusAndControl
                 Margin = new Thickness(0, 5, 0, 0)
             };
 
-            var PressureStatus = NornetixService.Instance.NornetixJSON.Box.Performance.PressureTotal;
+            var PressureStatus = NornetixService.Instance.NornetixJSON.Box.Performance?.PressureTotal ?? 0;
 
             var gridLayoutStatus = new StackLayout
             {

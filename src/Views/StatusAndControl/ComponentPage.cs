@@ -53,6 +53,8 @@ namespace ZalleDex.Views.StatusAndControl
         {
             settingsStack.Children.Clear();
             AddSettings(ViewModel.SettingsList, null);
+            if (!ViewModel.IsMaster)
+                return;
             AddSettings(ViewModel.BoxVENTCTRLSettingsList, "VentCtrl");
             AddSettings(ViewModel.BoxVENTCOOLSettingsList, "VentCool");
             AddSettings(ViewModel.BoxNIGHTBOOSTSettingsList, "NightBoost");

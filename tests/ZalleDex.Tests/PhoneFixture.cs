@@ -16,6 +16,7 @@ namespace ZalleDex.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "zalledex-tests", Path.GetRandomFileName());
             global::Phone.Platform.Init(folder);
+            global::Phone.Platform.Errors.Clear();
             Constants.Network.BoxUniqueID = null;
             return folder;
         }

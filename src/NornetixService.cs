@@ -362,10 +362,10 @@ namespace ZalleDex
                 var pairComponent = new List<PairComponents>();
                 var orderedPairComponents = new List<PairComponents>();
 
-                // Keeps the nodes IsVIRT accepts, minus valves and the UCCO2 and UCRH types. The
+                // Keeps every node but the VIRT valves and the UCCO2 and UCRH types. The
                 // box is added only when includeMaster is set on an Energy unit.
                 var nodePairingList = NornetixJSON.Nodes?.Where(w => 
-                (w.IsVIRT() &&!(w.IsVIRT() && ((NodeDeviceType)w.devtype).IsValve()) && ((NodeDeviceType)w.devtype != NodeDeviceType.UCCO2) && ((NodeDeviceType)w.devtype != NodeDeviceType.UCRH) ||
+                (!(w.IsVIRT() && ((NodeDeviceType)w.devtype).IsValve()) && ((NodeDeviceType)w.devtype != NodeDeviceType.UCCO2) && ((NodeDeviceType)w.devtype != NodeDeviceType.UCRH) ||
                 (includeMaster && IsEnergy && w.node == (long)MainNode.Box))).ToList();
 
                 if (nodePairingList != null)

@@ -72,14 +72,19 @@ namespace ZalleDex.Helpers
         }
 
         /// <summary>
-        /// A radio group with one option per item (the key as its title, the value under it), the
-        /// option at selectedIndex checked; checkedChanged hears every later choice.
+        /// A radio group with one option per item (the key as its title, the value, if any, under
+        /// it), the option at selectedIndex checked; checkedChanged hears every later choice.
         /// </summary>
         public static BindableRadioGroup CreateRadioButtons<T>(List<KeyValuePair<T, T>> items, EventHandler<int> checkedChanged, int selectedIndex, BindableRadioGroupOrientation orientation) where T : Label
         {
             var group = new BindableRadioGroup(orientation);
             foreach (var item in items)
-                group.Add(new CustomRadioButton(new StackLayout { Spacing = 2, Children = { item.Key, item.Value } }));
+            {
+                var option = new StackLayout { Spacing = 2, Children = { item.Key } };
+                if (item.Value != null)
+                    option.Children.Add(item.Value);
+                group.Add(new CustomRadioButton(option));
+            }
             group.Check(selectedIndex);
             group.CheckedChanged += checkedChanged;
             return group;

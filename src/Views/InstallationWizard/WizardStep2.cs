@@ -183,7 +183,7 @@ namespace ZalleDex.Views.InstallationWizard
                         {
                             nodes.Add(new KeyValuePair<NodeConfig, NodeInfo>(node, importNodeInfo));
                         }
-                        else if (currentNodeInfo.devtype == importNodeInfo.devtype && currentNodeInfo.subtype == importNodeInfo.subtype)
+                        else if (currentNodeInfo.devtype.Equals(importNodeInfo.devtype) && currentNodeInfo.subtype == importNodeInfo.subtype)
                         {
                             nodes.Add(new KeyValuePair<NodeConfig, NodeInfo>(node, importNodeInfo));
                         }

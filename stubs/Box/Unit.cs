@@ -18,7 +18,6 @@ public class Unit
         ["StopCalib"] = "IDLE", ["ConfigMax"] = "CONFIG MAX", ["VerifyLow"] = "VERIFY LOW", ["VerifyHigh"] = "VERIFY HIGH",
     };
 
-    readonly object gate = new();
     readonly JsonObject seed;
     readonly TimeSpan calibTime;
     long clockOffset;            // the unit's clock = wall clock + offset (Unix seconds)
@@ -49,7 +48,7 @@ public class Unit
     public (int Status, string Body) Answer(string path, string rawQuery)
     {
         var q = ParseQuery(rawQuery);
-        lock (gate)
+        lock (this)
         {
             Tick();
             switch (path)

@@ -123,6 +123,8 @@ static class Ui
             {
                 Hooked.Add(v, null);
                 v.FocusChangeRequested += OnFocusChangeRequested;
+                if (v is IScrollViewController scroll)
+                    scroll.ScrollToRequested += OnScrollToRequested;
             }
         }
         foreach (Element kid in Kids(e))
@@ -136,6 +138,17 @@ static class Ui
             SetFocused(_focused, false);
         SetFocused(v, args.Focus);
         args.Result = true;
+    }
+
+    /// <summary>Scrolls at once to where the app asked, then says it is done, as a renderer does.</summary>
+    static void OnScrollToRequested(object sender, ScrollToRequestedEventArgs args)
+    {
+        var scroll = (IScrollViewController)sender;
+        Point to = args.Mode == ScrollToMode.Element
+            ? scroll.GetScrollPositionForElement((VisualElement)args.Element, args.Position)
+            : new Point(args.ScrollX, args.ScrollY);
+        scroll.SetScrolledPosition(to.X, to.Y);
+        scroll.SendScrollFinished();
     }
 
     static void SetFocused(VisualElement v, bool focused)

@@ -1,0 +1,242 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Box;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xunit;
+using ZalleDex.Helpers;
+using ZalleDex.Service.BusinessObjects;
+using ZalleDex.Views;
+
+namespace ZalleDex.Tests
+{
+    /// <summary>The installation wizard, step by step, as the installer taps through it on the phone.</summary>
+    public class WizardTests : IClassFixture<WizardTests.SearchesEnd>
+    {
+        /// <summary>
+        /// At the end lets the system list's network search (about 10 s from each login) finish,
+        /// so that it finds no unit that a later test advertises and points the app at it.
+        /// </summary>
+        public sealed class SearchesEnd : IDisposable
+        {
+            public void Dispose()
+            {
+                bool Searching() => global::Phone.Platform.Run(() => (Application.Current?.MainPage as NavigationPage)?
+                    .Navigation.NavigationStack.OfType<ChooseSystemPage>().Any(p => p.IsBusy) == true);
+                var end = DateTime.UtcNow.AddSeconds(15);
+                while (Searching() && DateTime.UtcNow < end)
+                    Phone.Do("wait 0.2");
+            }
+        }
+
+        /// <summary>
+        /// Installer login, "Add a system" for each unit (saved first, box last), then, on the
+        /// installer home of box, atHome and "Start the installation wizard".
+        /// </summary>
+        static void OpenWizard(BoxServer box, BoxServer saved = null, Action atHome = null)
+        {
+            Constants.Network.BoxNetworkIPAddress = box.Address;
+            Phone.Start();
+            lock (global::Phone.Platform.Errors)
+                global::Phone.Platform.Errors.Clear();
+            Phone.Do("tap ~btInstallerUser");
+            Phone.Do("type ~installerCodeEntry 8630");
+            foreach (var unit in new[] { saved, box }.Where(u => u != null))
+            {
+                Phone.Do("tap ~addSystemBtn");
+                Phone.Do("type ~txtIP " + unit.Address);
+                Phone.WaitFor("Start the installation wizard");
+                if (unit != box)
+                    Phone.Do("back");
+            }
+            atHome?.Invoke();
+            Assert.Contains("WizardStep1", Phone.Do("tap ~Start"));
+        }
+
+        /// <summary>Taps the first line that holds text (which may have spaces).</summary>
+        static string Tap(string text) => Phone.Do($"tap {Phone.Number(text)}");
+
+        static string Type(string text, string value) => Phone.Do($"type {Phone.Number(text)} {value}");
+
+        /// <summary>Waits until the unit's state meets the condition (the app writes in the background).</summary>
+        static void Until(BoxServer box, Func<JsonObject, bool> condition)
+        {
+            bool Met() { lock (box.Unit) return condition(box.Unit.State); }
+            var end = DateTime.UtcNow.AddSeconds(10);
+            while (!Met() && DateTime.UtcNow < end)
+                Phone.Do("wait 0.2");
+            lock (box.Unit)
+                Assert.True(Met(), box.Unit.State.ToJsonString());
+        }
+
+        static JsonNode Node(JsonObject unit, int n) => unit["nodes"].AsArray().First(x => (int)x["info"]["node"] == n);
+
+        static string Calib(JsonObject unit) => (string)unit["boxinfoget"]["Calibration"]["CalibState"];
+
+        /// <summary>The standard unit's profile as the app saved it in the phone's data folder.</summary>
+        static NornetixJSON Saved() => JsonConvert.DeserializeObject<NornetixJSONList>(File.ReadAllText(
+            Path.Combine(global::Phone.Platform.DataFolder, "NornetixBoxData", Constants.Confs.Filename))).Profiles["RS12345678"];
+
+        [Fact]
+        public async Task PairingSwitchesInstallModeAndBlinksLinksAndNamesComponents()
+        {
+            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            OpenWizard(box);
+
+            var screen = Phone.Do("tap ~btnNext");
+            Assert.Contains("Valve without sensor (2)", screen);
+            Assert.Contains("Valve without sensor (4)", screen);
+            Until(box, u => (string)u["boxinfoget"]["General"]["InstallerState"] == "INSTALLER");
+
+            Assert.Contains("small_green_finger_on", Phone.Do("tap ~imageGreenFinger"));
+            Until(box, u => (bool)Node(u, 2)["info"]["show"]);
+            Phone.Do("tap ~Bathroom");
+            Until(box, u => (bool)Node(u, 3)["info"]["link"]);
+            Phone.Do("tap ~imageEdit");
+            Phone.Do("type ~txtDescription Kitchen");
+            Until(box, u => (string)Node(u, 2)["info"]["location"] == "Kitchen");
+
+            Assert.Contains("Pairing complete", Phone.Do("tap ~btnNext"));
+            Until(box, u => (string)u["boxinfoget"]["General"]["InstallerState"] == "OPERATIONAL");
+            Assert.Contains("WizardStep2", Phone.Do("tap ~btnNext"));
+            Assert.Empty(global::Phone.Platform.Errors);
+        }
+
+        [Fact]
+        public async Task ImportCopiesTheSettingsOfTheMatchingNodesOfASavedUnit()
+        {
+            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            await using var eco = await BoxServer.StartAsync("eco", calibSeconds: 1);
+            OpenWizard(box, saved: eco);
+
+            Tap("\"2\"");
+            Phone.Do("tap ~BtnNext");
+            Phone.Do("tap ~WizardStep2Cell");
+            Assert.Contains("Settings imported", Phone.Do("tap ~BtnNext"));
+
+            // Nodes 1 to 4 of both units are the box and three valves: they take the eco unit's settings.
+            Until(box, u => (int)Node(u, 1)["config"]["Capacity"]["Val"] == 300
+                && (string)Node(u, 2)["config"]["Location"] == "Outdoor%20air"
+                && (int)Node(u, 4)["config"]["Capacity"]["Val"] == 100);
+            Assert.Empty(global::Phone.Platform.Errors);
+        }
+
+        [Fact]
+        public async Task AirCalibrationSavesTheZoneFlowsAndRunsTheCalibration()
+        {
+            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            OpenWizard(box);
+            Tap("\"3\"");
+            Phone.Do("tap ~btnNext");
+
+            Tap("\"+\"");
+            Type("Entry \"90\"", "50");
+            var screen = Type("Entry \"0\"", "47");
+            Assert.Contains("\"95 m³/h\"", screen);
+            Assert.Contains("Calibration in progress", Phone.Do("tap ~btnNext"));
+
+            Phone.WaitFor("\"00:00\"");
+            lock (box.Unit)
+            {
+                Assert.Equal(95, (int)Node(box.Unit.State, 2)["config"]["Capacity"]["Val"]);
+                Assert.True((bool)box.Unit.State["boxinfoget"]["Calibration"]["CalibIsValid"]);
+            }
+            Assert.Equal(new[] { 50, 45 }, Saved().InletExhaustVents[2].Select(v => v.ValueDesired));
+            Assert.Contains("WizardStep4", Phone.Do("tap ~btnNext"));
+            Assert.Empty(global::Phone.Platform.Errors);
+        }
+
+        [Fact]
+        public async Task CalibrationCheckSavesTheMeasuredFlowsPowerVoltageAndDevices()
+        {
+            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            OpenWizard(box, atHome: () =>
+            {
+                Phone.Do("tap ~Installer");
+                Tap("small_add_button");
+                Phone.Do("tap ~EditTitleRightButton");
+                Phone.Do("type ~txtDescription Anemometer");
+                Phone.Do("tap ~BtnBack");
+            });
+            Tap("\"4\"");
+            Phone.Do("tap ~btnNext");
+            Until(box, u => Calib(u) == "VERIFY HIGH");
+
+            foreach (var flow in new[] { "88", "61", "44" })
+                Type("Entry \"\"", flow);
+            Phone.Do("tap ~Switch");
+            Assert.Contains("Power measurement", Phone.Do("tap ~btnNext"));
+            Type("Entry \"\"", "40");
+            Type("Entry \"\"", "230");
+            Assert.Contains("WizardStep5", Phone.Do("tap ~btnNext"));
+
+            Until(box, u => Calib(u) == "IDLE");
+            var saved = Saved();
+            Assert.Equal(new int?[] { 88, 61, 44 }, new[] { 2, 3, 4 }.Select(n => saved.InletExhaustVents[n].Single().ValueMeasured));
+            Assert.Equal(40, saved.BoxPowerMeasured);
+            Assert.Equal(230, saved.BoxVoltageMeasured);
+            Assert.Equal("Anemometer", saved.FlowMeasurementDevices.Single().MeasurementDeviceName);
+            Assert.Equal(DateTime.Today, saved.ProjectInformation.CalibrationDate.Date);
+            Assert.Empty(global::Phone.Platform.Errors);
+        }
+
+        [Fact]
+        public async Task HomeSettingsAreSavedAndFinishingSendsTheQueuedOnesAndStopsTheCalibration()
+        {
+            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            OpenWizard(box);
+            // The unit is still in its max-flow mode, as a calibration leaves it.
+            await new HttpClient().GetStringAsync(box.Url + "/boxsetcalib?set=ConfigMax");
+            Tap("\"5\"");
+
+            Tap("NornetixLabel \"2\"");
+            Assert.Contains("Type of home", Phone.Do("tap ~\"Next\""));
+            Assert.Equal(2, Saved().BoxConfig.Fan.HeadCount.Val);
+            lock (box.Unit)
+                Assert.Equal(3, (int)box.Unit.State["boxconfigget"]["Fan"]["HeadCount"]["Val"]);
+            Phone.Do("tap ~House");
+            Assert.Contains("Project information", Phone.Do("tap ~\"Next\""));
+            Type("Entry \"\"", "Jansen");
+            Assert.Contains("Installation complete", Phone.Do("tap ~\"Next\""));
+
+            var saved = Saved();
+            Assert.Equal(1, saved.BoxConfig.Fan.GroundBound.Val);
+            Assert.Equal("Jansen", saved.ProjectInformation.ProjectOwner);
+            Until(box, u => (int)u["boxconfigget"]["Fan"]["HeadCount"]["Val"] == 2 && Calib(u) == "IDLE");
+            Assert.Contains("SystemConfigurationPage", Phone.Do("tap ~Close"));
+            Assert.Empty(global::Phone.Platform.Errors);
+        }
+
+        [Fact]
+        public async Task QuittingLeavesInstallModeSwitchesIndicatorsOffAndGoesHome()
+        {
+            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            OpenWizard(box);
+            Phone.Do("tap ~btnNext");
+            Phone.Do("tap ~imageGreenFinger");
+            Until(box, u => (bool)Node(u, 2)["info"]["show"]);
+
+            Assert.Contains("stop the installation wizard?", Phone.Do("tap ~BtnLeft"));
+            Assert.Contains("SystemConfigurationPage", Phone.Do("choose Yes"));
+            Until(box, u => (string)u["boxinfoget"]["General"]["InstallerState"] == "OPERATIONAL"
+                && !(bool)Node(u, 2)["info"]["show"]);
+        }
+
+        [Fact]
+        public async Task HelpOpensFromTheTitleBarAndATapClosesIt()
+        {
+            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            OpenWizard(box);
+            Phone.Do("tap ~btnNext");
+
+            Assert.Contains("HelpPage", Phone.Do("tap ~BtnRight"));
+            var screen = Phone.Do("tap ~imgHelp");
+            Assert.Contains("WizardStep1", screen);
+            Assert.Contains("Paired components", screen);
+        }
+    }
+}

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -34,6 +35,7 @@ static class Ui
         { "Xamarin.Forms.Core", "Forms9Patch", "Rg.Plugins.Popup", "MR.Gestures", "SkiaSharp.Views.Forms" };
     static readonly ConditionalWeakTable<VisualElement, object> Hooked = new ConditionalWeakTable<VisualElement, object>();
     static readonly Dictionary<Type, FieldInfo[]> FieldCache = new Dictionary<Type, FieldInfo[]>();
+    static readonly ConditionalWeakTable<ListView, List<Cell>> Rows = new ConditionalWeakTable<ListView, List<Cell>>();
     static readonly Dictionary<Element, string> Names = new Dictionary<Element, string>();
     static List<Item> _items = new List<Item>();
     static bool _rendered;
@@ -83,8 +85,28 @@ static class Ui
             kids.Add(cell.View);
         if (e is ListView list && !list.IsGroupingEnabled)
             for (int i = 0; i < list.TemplatedItems.Count; i++)
-                kids.Add(list.TemplatedItems[i]);
+                kids.Add(CellAt(list, i));
         return kids.Where(k => k is VisualElement || k is Cell);
+    }
+
+    /// <summary>
+    /// The row's cell. A recycling list makes a new cell at each TemplatedItems[i]; a renderer
+    /// keeps one a row while the row shows the same item, and so does the phone.
+    /// </summary>
+    static Cell CellAt(ListView list, int i)
+    {
+        if (list.CachingStrategy == ListViewCachingStrategy.RetainElement)
+            return list.TemplatedItems[i];
+        List<Cell> cells = Rows.GetOrCreateValue(list);
+        object item = ((ITemplatedItemsList<Cell>)list.TemplatedItems).ListProxy[i];
+        if (i < cells.Count && Equals(cells[i].BindingContext, item))
+            return cells[i];
+        Cell cell = list.TemplatedItems[i];
+        if (i < cells.Count)
+            cells[i] = cell;
+        else
+            cells.Add(cell);
+        return cell;
     }
 
     /// <summary>After every action of the loop: what the platform does before it draws.</summary>
@@ -123,10 +145,19 @@ static class Ui
             {
                 Hooked.Add(v, null);
                 v.FocusChangeRequested += OnFocusChangeRequested;
+                if (v is NavigationPage navigation)
+                    ((INavigationPageController)navigation).PopRequested += (s, args) => args.Task = Popped();
             }
         }
         foreach (Element kid in Kids(e))
             Enable(kid, seen);
+    }
+
+    /// <summary>A renderer takes the page off after the tap that popped it has run, as this does.</summary>
+    static async Task<bool> Popped()
+    {
+        await Task.Yield();
+        return true;
     }
 
     static void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs args)
@@ -191,7 +222,7 @@ static class Ui
                 Walk(header, sb, indent + 1, row);
             for (int i = 0; !list.IsGroupingEnabled && i < list.TemplatedItems.Count; i++)
             {
-                Cell cell = list.TemplatedItems[i];
+                Cell cell = CellAt(list, i);
                 NameFields(cell);
                 var item = new Item { List = list, Row = i, Cell = cell };
                 Add(sb, indent + 1, $"row {i}{CellText(cell)}", item);

@@ -118,7 +118,7 @@ namespace ZalleDex.Views
 			ZoneLabel.Source = zone.ZoneImage;
 			// The air-quality format takes the colour as a hex string first and the quality text
 			// second.
-			lblStatus.Text = string.Format(AppResources.ZoneDetailPageAirQuality, _zoneListItem.AirQualityColor.ToHexString(), _zoneListItem.AirQuality);
+			lblStatus.HtmlText = string.Format(AppResources.ZoneDetailPageAirQuality, _zoneListItem.AirQualityColor.ToHexString(), _zoneListItem.AirQuality);
 			lblStatus.FontSize = 19;
 			FlowRateLabel.TextColor = Helpers.Constants.NornetixColor.TextGray;
 			FlowRateLabel.AdjustFontSize();
@@ -325,9 +325,9 @@ namespace ZalleDex.Views
 			PermanentStack.IsVisible = (level != ControlLevel.Auto && status != ControlStatus.EmptyHouse) ? true : false;
 
 			setLevelUserControlButton.Status = status;
-			// Setting IsToggled here raises PermanentSwitch_Toggled. On the constructor's first
-			// call that handler returns at once because _choseUserControlFrame is assigned only on
-			// the next line.
+			// Setting IsToggled here raises PermanentSwitch_Toggled. That handler returns at once
+			// because _choseUserControlFrame is cleared here and assigned only on the next line.
+			_choseUserControlFrame = null;
 			SwitchPermanent.IsToggled = status == ControlStatus.Permanent;
 			_choseUserControlFrame = setLevelUserControlButton;
 		}

@@ -28,7 +28,7 @@ namespace Zeroconf
             public string Id { get; set; }
         }
 
-        /// <summary>Sends a PTR query for protocol and collects the hosts that answer within scanTime.</summary>
+        /// <summary>Sends a PTR query for protocol (again after a failed send, up to retries times) and collects the hosts that answer within scanTime.</summary>
         public static async Task<IReadOnlyList<IZeroconfHost>> ResolveAsync(string protocol, TimeSpan scanTime = default, int retries = 2, int retryDelayMilliseconds = 2000, Action<IZeroconfHost> callback = null, CancellationToken cancellationToken = default)
         {
             if (scanTime == default)
@@ -57,16 +57,19 @@ namespace Zeroconf
                     }
                 };
                 mdns.Start();
-                for (var i = 0; i <= retries && !cancellationToken.IsCancellationRequested; i++)
+                for (var i = 0; ; i++)
                 {
-                    mdns.SendQuery(service, type: DnsType.PTR);
-                    await Task.Delay(scanTime, cancellationToken);
-                    lock (hosts)
-                        if (hosts.Count > 0)
-                            break;
-                    if (i < retries)
+                    try
+                    {
+                        mdns.SendQuery(service, type: DnsType.PTR);
+                        break;
+                    }
+                    catch (Exception) when (i < retries)
+                    {
                         await Task.Delay(retryDelayMilliseconds, cancellationToken);
+                    }
                 }
+                await Task.Delay(scanTime, cancellationToken);
                 mdns.Stop();
             }
             lock (hosts)

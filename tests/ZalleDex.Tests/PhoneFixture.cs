@@ -14,6 +14,12 @@ namespace ZalleDex.Tests
     {
         public static string Init()
         {
+            // An earlier test's system list may still search the network (about 10 s); it must not
+            // find a unit that this test advertises and point the app at it.
+            var end = DateTime.UtcNow.AddSeconds(15);
+            while (Xamarin.Forms.Application.Current != null && DateTime.UtcNow < end && global::Phone.Platform.Run(() =>
+                (Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.NavigationPage)?.Navigation.NavigationStack.OfType<Views.ChooseSystemPage>().Any(p => p.IsBusy) == true))
+                System.Threading.Thread.Sleep(200);
             var folder = Path.Combine(Path.GetTempPath(), "zalledex-tests", Path.GetRandomFileName());
             global::Phone.Platform.Init(folder);
             global::Phone.Platform.Errors.Clear();

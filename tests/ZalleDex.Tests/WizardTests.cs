@@ -15,24 +15,8 @@ using ZalleDex.Views;
 namespace ZalleDex.Tests
 {
     /// <summary>The installation wizard, step by step, as the installer taps through it on the phone.</summary>
-    public class WizardTests : IClassFixture<WizardTests.SearchesEnd>
+    public class WizardTests
     {
-        /// <summary>
-        /// At the end lets the system list's network search (about 10 s from each login) finish,
-        /// so that it finds no unit that a later test advertises and points the app at it.
-        /// </summary>
-        public sealed class SearchesEnd : IDisposable
-        {
-            public void Dispose()
-            {
-                bool Searching() => global::Phone.Platform.Run(() => (Application.Current?.MainPage as NavigationPage)?
-                    .Navigation.NavigationStack.OfType<ChooseSystemPage>().Any(p => p.IsBusy) == true);
-                var end = DateTime.UtcNow.AddSeconds(15);
-                while (Searching() && DateTime.UtcNow < end)
-                    Phone.Do("wait 0.2");
-            }
-        }
-
         /// <summary>
         /// Installer login, "Add a system" for each unit (saved first, box last), then, on the
         /// installer home of box, atHome and "Start the installation wizard".

@@ -9,6 +9,7 @@ using ZalleDex.Interfaces;
 using ZalleDex.Models;
 using ZalleDex.Resources;
 using ZalleDex.Views;
+using ZalleDex.Views.Notifications;
 using ZalleDex.Views.StatusAndControl;
 using static ZalleDex.Helpers.Constants;
 
@@ -74,6 +75,15 @@ namespace ZalleDex
                     break;
                 case CommunicationDetailPage detailPage:
                     detailPage.RefreshInformation();
+                    break;
+                case StatusPage statusPage:
+                    statusPage.Refresh();
+                    break;
+                case SystemConfigurationPage configurationPage:
+                    configurationPage.Refresh();
+                    break;
+                case NotificationsPage notificationsPage:
+                    notificationsPage.Refresh();
                     break;
             }
             ((page as ContentPage)?.Content as MenuLayout)?.RefreshInformation();

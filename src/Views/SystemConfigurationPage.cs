@@ -31,6 +31,9 @@ namespace ZalleDex.Views
             Device.BeginInvokeOnMainThread(Init);
         }
 
+        /// <summary>Shows the unit's file as it is now; the periodic refresh calls it.</summary>
+        public void Refresh() => Init();
+
         private async void Init()
         {
             await ViewModel.ExecuteLoadCommand();

@@ -24,6 +24,9 @@ namespace ZalleDex.Views.Notifications
             Device.BeginInvokeOnMainThread(Init);
         }
 
+        /// <summary>Shows the unit's file as it is now; the periodic refresh calls it.</summary>
+        public void Refresh() => Init();
+
         private async void Init()
         {
             var notifications = await ViewModel.ExecuteLoadItems();

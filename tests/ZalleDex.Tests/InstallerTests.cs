@@ -68,6 +68,23 @@ namespace ZalleDex.Tests
         }
 
         [Fact]
+        public async Task EditSystemRenamesTheUnitAndDeletesItsProfile()
+        {
+            await using var box = await BoxServer.StartAsync("standard");
+            Home(box);
+            Assert.Contains("\"Home\"", Tap("Edit system"));
+
+            Phone.Do("tap ~EditTitleRightButton");
+            Phone.Do("type ~txtDescription Loft");
+            Assert.Equal("Loft", (string)(await Get(box, "/nodeinfoget?node=1"))["location"]);
+
+            Phone.Do("tap ~DeleteTitleRightButton");
+            Assert.Contains("ChooseSystemPage", Phone.Do("choose Yes"));
+            Assert.DoesNotContain("RS12345678", File.ReadAllText(Path.Combine(Platform.DataFolder, "NornetixBoxData", Helpers.Constants.Confs.Filename)));
+            Assert.Empty(Platform.Errors);
+        }
+
+        [Fact]
         public async Task InstallerDetailsAndMeasuringDevicesAreKept()
         {
             await using var box = await BoxServer.StartAsync("standard");

@@ -15,6 +15,10 @@ namespace ZalleDex.Views.Initial
         public ChooseSystemPopUP()
         {
             InitializeComponent();
+            var box = NornetixService.Instance.NornetixJSON.Nodes?.Find(w => w.node == 1);
+            txtName.DescriptionText = box?.location;
+            txtName.SubtitleText = box?.NodeImageInfo?.OfficialName;
+            txtName.txtDescription.Unfocused += txtName_Unfocused;
         }
 
         private void OnDeleteTap(object sender, EventArgs e)
@@ -28,6 +32,7 @@ namespace ZalleDex.Views.Initial
 
                     if (result)
                     {
+                        await NornetixService.Instance.DeleteProfile(Network.BoxUniqueID);
                         CloseAllPopup();
 
                         await Navigation.PushAsync(new ChooseSystemPage());

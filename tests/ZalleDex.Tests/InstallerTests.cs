@@ -240,8 +240,8 @@ namespace ZalleDex.Tests
             Phone.Do("type ~settingDatePicker 2026-03-04");
             Phone.Do("type ~settingTimePicker 08:15");
             Assert.Contains("\"4/3/2026 8:15\"", Phone.Do("tap ~btnSaveTime"));
-            Assert.Equal(new DateTimeOffset(2026, 3, 4, 8, 15, 0, TimeSpan.Zero).ToUnixTimeSeconds().ToString(),
-                (string)(await Get(box, "/boxinfoget"))["General"]["Time"]);
+            // The unit's clock runs on from the time set.
+            Assert.InRange(long.Parse((string)(await Get(box, "/boxinfoget"))["General"]["Time"]) - new DateTimeOffset(2026, 3, 4, 8, 15, 0, TimeSpan.Zero).ToUnixTimeSeconds(), 0, 10);
             Assert.Empty(Platform.Errors);
         }
 

@@ -57,19 +57,24 @@ namespace Zeroconf
                     }
                 };
                 mdns.Start();
-                for (var i = 0; ; i++)
+                // The query goes out twice in the scan (as a querier repeats it after a second), so an
+                // answer that a responder held back the first time still arrives.
+                for (var query = 0; query < 2; query++)
                 {
-                    try
+                    for (var i = 0; ; i++)
                     {
-                        mdns.SendQuery(service, type: DnsType.PTR);
-                        break;
+                        try
+                        {
+                            mdns.SendQuery(service, type: DnsType.PTR);
+                            break;
+                        }
+                        catch (Exception) when (i < retries)
+                        {
+                            await Task.Delay(retryDelayMilliseconds, cancellationToken);
+                        }
                     }
-                    catch (Exception) when (i < retries)
-                    {
-                        await Task.Delay(retryDelayMilliseconds, cancellationToken);
-                    }
+                    await Task.Delay(scanTime / 2, cancellationToken);
                 }
-                await Task.Delay(scanTime, cancellationToken);
                 mdns.Stop();
             }
             lock (hosts)

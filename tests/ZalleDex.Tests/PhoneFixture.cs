@@ -14,11 +14,12 @@ namespace ZalleDex.Tests
     {
         public static string Init()
         {
-            // An earlier test's system list may still search the network (about 10 s); it must not
-            // find a unit that this test advertises and point the app at it.
-            var end = DateTime.UtcNow.AddSeconds(15);
-            while (Xamarin.Forms.Application.Current != null && DateTime.UtcNow < end && global::Phone.Platform.Run(() =>
-                (Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.NavigationPage)?.Navigation.NavigationStack.OfType<Views.ChooseSystemPage>().Any(p => p.IsBusy) == true))
+            // An earlier test's app may still work in the background (a network search of the
+            // system list, a loading dialog's writes); it must not reach this test's unit.
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (Xamarin.Forms.Application.Current != null && DateTime.UtcNow < end && (global::Phone.Platform.Run(() =>
+                (Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.NavigationPage)?.Navigation.NavigationStack.OfType<Views.ChooseSystemPage>().Any(p => p.IsBusy) == true)
+                || global::Phone.Platform.Screen().Contains("-- loading")))
                 System.Threading.Thread.Sleep(200);
             var folder = Path.Combine(Path.GetTempPath(), "zalledex-tests", Path.GetRandomFileName());
             global::Phone.Platform.Init(folder);

@@ -57,8 +57,8 @@ namespace Zeroconf
                     }
                 };
                 mdns.Start();
-                // The query goes out twice in the scan (as a querier repeats it after a second), so an
-                // answer that a responder held back the first time still arrives.
+                // The query goes out twice in the scan (as a querier repeats it after more than a
+                // second), so an answer that a responder held back the first time still arrives.
                 for (var query = 0; query < 2; query++)
                 {
                     for (var i = 0; ; i++)
@@ -73,7 +73,7 @@ namespace Zeroconf
                             await Task.Delay(retryDelayMilliseconds, cancellationToken);
                         }
                     }
-                    await Task.Delay(scanTime / 2, cancellationToken);
+                    await Task.Delay(query == 0 ? scanTime * 0.6 : scanTime * 0.4, cancellationToken);
                 }
                 mdns.Stop();
             }

@@ -62,7 +62,7 @@ namespace ZalleDex.Tests
             string screen;
             while (!(screen = global::Phone.Platform.Screen()).Contains(text) && DateTime.UtcNow < end)
                 global::Phone.Platform.Command("wait 0.2");
-            Assert.Contains(text, screen);
+            Assert.True(screen.Contains(text), $"no \"{text}\" on the screen:\n{screen}");
             return screen;
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Acr.UserDialogs;
 using ZalleDex.Controls.CustomLabel;
 using static ZalleDex.Helpers.Constants;
@@ -122,10 +123,10 @@ namespace ZalleDex.ViewCells
             // finished.
             using (UserDialogs.Instance.Loading(AppResources.ApplicationLoading))
             {
-                // Only node 1 is renamed; both its info and config must exist, or nothing is
-                // changed or saved.
-                var nodeInfo = NornetixService.Instance.NornetixJSONList.Profiles[SystemItem.SystemUniqueID].Nodes?.Find(w => w.node == 1);
-                var nodeconfig = NornetixService.Instance.NornetixJSONList.Profiles[SystemItem.SystemUniqueID].NodeConfigs?.Find(w => w.node == 1);
+                // Only node 1 is renamed; the unit's saved profile and both its info and config
+                // must exist, or nothing is changed or saved.
+                var nodeInfo = NornetixService.Instance.NornetixJSONList?.Profiles?.GetValueOrDefault(SystemItem.SystemUniqueID)?.Nodes?.Find(w => w.node == 1);
+                var nodeconfig = NornetixService.Instance.NornetixJSONList?.Profiles?.GetValueOrDefault(SystemItem.SystemUniqueID)?.NodeConfigs?.Find(w => w.node == 1);
 
                 // Kept so a failed save can restore the name in both models and in the editor.
                 string oldValue = nodeInfo?.location;

@@ -36,7 +36,7 @@ static class Dialogs
     static readonly List<Loading> Loadings = new List<Loading>();
     static readonly object Subscriber = new object();
 
-    static bool Is(string text, string button) => button != null && string.Equals(text.Trim(), button.Trim(), StringComparison.OrdinalIgnoreCase);
+    internal static bool Is(string text, string button) => button != null && string.Equals(text.Trim(), button.Trim(), StringComparison.OrdinalIgnoreCase);
 
     static string[] Names(params string[] buttons) => buttons.Where(b => b != null).ToArray();
 

@@ -122,7 +122,7 @@ public static class Platform
 
     /// <summary>
     /// Runs one typed command and returns the new screen, or one line when the command is wrong:
-    /// screen, tap N, type N TEXT, pick N INDEX, toggle N, choose TEXT, back, wait SECONDS, quit.
+    /// screen, tap N, hold N, pull N, type N TEXT, pick N INDEX, toggle N, choose TEXT, back, wait SECONDS, quit.
     /// </summary>
     public static string Command(string line)
     {
@@ -144,6 +144,8 @@ public static class Platform
                     Thread.Sleep(10);
                 return Screen();
             case "tap":
+            case "hold":
+            case "pull":
             case "type":
             case "pick":
             case "toggle":
@@ -163,7 +165,7 @@ public static class Platform
                 Settle();
                 return Screen();
             default:
-                return $"unknown command \"{verb}\": screen, tap N, type N TEXT, pick N INDEX, toggle N, choose TEXT, back, wait SECONDS, quit";
+                return $"unknown command \"{verb}\": screen, tap N, hold N, pull N, type N TEXT, pick N INDEX, toggle N, choose TEXT, back, wait SECONDS, quit";
         }
     }
 

@@ -24,7 +24,7 @@ static class Program
         }
         Platform.Init(data);
         Console.WriteLine($"phone: Android stand-in, data folder {Platform.DataFolder}");
-        Console.WriteLine("commands: screen, tap N, type N TEXT, pick N INDEX, toggle N, choose TEXT, back, wait SECONDS, quit");
+        Console.WriteLine("commands: screen, tap N, hold N, pull N, type N TEXT, pick N INDEX, toggle N, choose TEXT, back, wait SECONDS, quit");
         Platform.StartApp(() => new App());
         Platform.Settle();
         Console.WriteLine(Platform.Screen());

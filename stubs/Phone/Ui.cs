@@ -320,7 +320,7 @@ static class Ui
             case ProgressBar pb: value = pb.Progress.ToString("P0", CultureInfo.InvariantCulture); break;
             case ActivityIndicator a: if (!a.IsRunning) return null; value = "running"; break;
             case Image i: value = Image(i.Source); break;
-            case ListView lv: value = $"({(lv.IsGroupingEnabled ? "grouped" : lv.TemplatedItems.Count + " rows")})"; break;
+            case ListView lv: value = $"({(lv.IsGroupingEnabled ? "grouped" : lv.TemplatedItems.Count + " rows")})" + (lv.IsRefreshing ? " (refreshing)" : ""); break;
             case BoxView _: if (!tap) return null; value = ""; break;
             case Layout _: if (!tap && IsFramework(e.GetType())) return null; value = ""; break;
             default: value = ""; break;
@@ -341,7 +341,7 @@ static class Ui
 
     // ---- the commands ----
 
-    /// <summary>Runs tap, type, pick, toggle, choose or back; null when done, else one line saying why not.</summary>
+    /// <summary>Runs tap, hold, pull, type, pick, toggle, choose or back; null when done, else one line saying why not.</summary>
     internal static string Exec(string verb, string arg)
     {
         if (verb == "choose")
@@ -363,6 +363,8 @@ static class Ui
         switch (verb)
         {
             case "tap": return Tap(item, n);
+            case "hold": return Hold(item, n);
+            case "pull": return Pull(item, n);
             case "type": return Type(item, rest, n);
             case "pick": return Pick(item, rest, n);
             default: return Toggle(item, n);
@@ -429,6 +431,35 @@ static class Ui
         if (!item.List.IsEnabled || !item.Cell.IsEnabled)
             return $"{n} is disabled";
         item.List.NotifyRowTapped(item.Row, item.Cell);
+        return null;
+    }
+
+    /// <summary>A long press on a list row: its context actions come up as a sheet, answered with choose.</summary>
+    static string Hold(Item item, int n)
+    {
+        List<MenuItem> actions = item.Cell?.ContextActions.Where(m => m.IsEnabled).ToList();
+        if (actions == null || actions.Count == 0)
+            return $"no context actions at {n}";
+        if (!item.List.IsEnabled || !item.Cell.IsEnabled)
+            return $"{n} is disabled";
+        Dialogs.Add(new Dialog
+        {
+            Kind = "action sheet", Title = "", Buttons = actions.Select(m => m.Text).ToArray(),
+            Match = t => actions.FirstOrDefault(m => Dialogs.Is(t, m.Text)) is MenuItem m ? () => ((IMenuItemController)m).Activate() : (Action)null,
+            Dismiss = () => { },
+        });
+        return null;
+    }
+
+    /// <summary>A pull to refresh on the list at n, or the list its row lies in: what a renderer does on the pull.</summary>
+    static string Pull(Item item, int n)
+    {
+        ListView list = item.El as ListView ?? item.List;
+        if (list == null || !list.IsPullToRefreshEnabled)
+            return $"no list to pull at {n}";
+        if (!((IListViewController)list).RefreshAllowed)
+            return $"{n} does not refresh now";
+        ((IListViewController)list).SendRefreshing();
         return null;
     }
 

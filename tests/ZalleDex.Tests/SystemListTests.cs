@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Box;
 using Microsoft.AspNetCore.Builder;
-using Xamarin.Forms;
 using Xunit;
 using static ZalleDex.Helpers.Constants;
 using Platform = Phone.Platform;
@@ -68,14 +67,8 @@ namespace ZalleDex.Tests
         /// <summary>Long-press on the row holding title, then the context action (Delete, Rename).</summary>
         static string Menu(string title, string action)
         {
-            Platform.Run(() =>
-            {
-                var list = ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName<ListView>("listView");
-                var cell = list.TemplatedItems.First(c => ((SystemItem)c.BindingContext).SystemTitle == title);
-                ((IMenuItemController)cell.ContextActions.First(m => m.Text == action)).Activate();
-            });
-            Platform.Settle();
-            return Platform.Screen();
+            Phone.Do($"hold {Phone.Number($"\"{title}\"")}");
+            return Phone.Do("choose " + action);
         }
 
         [Fact]
@@ -102,6 +95,10 @@ namespace ZalleDex.Tests
 
             var rows = screen.Substring(screen.IndexOf("row 0"));
             Assert.Matches(@"row 0[\s\S]*wifi_on.png[\s\S]*""Home \(\*\)""[\s\S]*row 1[\s\S]*wifi_off.png[\s\S]*""House""", rows);
+            found.Unit.Answer("/nodeconfigset", "?node=1&para=Location&value=Attic");
+            Phone.Do("pull ~listView");
+            Assert.Contains("\"Attic (*)\"", Listed());
+            Assert.DoesNotContain("(refreshing)", Platform.Screen());
             screen = Phone.Do("type ~systemSearchBar hou");
             Assert.Contains("(1 rows)", screen);
             Assert.Contains("\"House\"", screen);
@@ -228,6 +225,13 @@ namespace ZalleDex.Tests
             Assert.Contains("-- alert \"Action failed\"", screen);
             Assert.Contains("\"House\"", screen);
             Assert.Contains("\"location\":\"Home\"", found.Unit.Answer("/nodeinfoget", "?node=1").Body);
+
+            // The found unit has no saved profile: nothing is changed or saved.
+            Phone.Do("choose OK");
+            Menu("Home (*)", "Rename");
+            Phone.Do("type ~txtDescription Attic");
+            Assert.Contains("\"location\":\"Home\"", found.Unit.Answer("/nodeinfoget", "?node=1").Body);
+            Assert.Empty(Platform.Errors);
         }
     }
 }

@@ -88,13 +88,14 @@ namespace ZalleDex.Tests
         [Fact]
         public async Task TheListHoldsSavedAndFoundUnitsAndTheSearchBarFilters()
         {
+            await using var home = await BoxServer.StartAsync("standard");
             await using var saved = await BoxServer.StartAsync("energy");
-            await using var found = new Discoverable("standard");
+            await using var found = new Discoverable("novalves");
 
-            var screen = OpenList(() => Save(saved.Address));
+            var screen = OpenList(async () => { await Save(home.Address); await Save(saved.Address); });
 
             var rows = screen.Substring(screen.IndexOf("row 0"));
-            Assert.Matches(@"row 0[\s\S]*wifi_on.png[\s\S]*""Home \(\*\)""[\s\S]*row 1[\s\S]*wifi_off.png[\s\S]*""House""", rows);
+            Assert.Matches(@"row 0[\s\S]*wifi_on.png[\s\S]*""Flat \(\*\)""[\s\S]*row 1[\s\S]*wifi_off.png[\s\S]*""Home""\s+\d+ +Label lbSubtitle ""Zoned demand-controlled extract ventilation""[\s\S]*row 2[\s\S]*wifi_off.png[\s\S]*""House""\s+\d+ +Label lbSubtitle ""Balanced ventilation with heat recovery""", rows);
             found.Unit.Answer("/nodeconfigset", "?node=1&para=Location&value=Attic");
             Phone.Do("pull ~listView");
             Assert.Contains("\"Attic (*)\"", Listed());

@@ -101,22 +101,22 @@ namespace ZalleDex.Service.BusinessObjects
         /// </summary>
         public string BoxDescription
         {
-            // The value is computed on every read and never stored. It depends on the global
-            // NornetixService state, so the same record can return a different label when that
-            // service's state changes.
+            // The value is computed on every read and never stored. It depends only on this
+            // record's own Nodes.
             get
             {
                 // When Nodes is null the label is always the empty string, even for an energy or
                 // eco unit.
                 if (Nodes != null)
                 {
-                    // Energy and eco units take their fixed names before any node is examined, and
-                    // energy wins if both flags are set.
-                    if (NornetixService.Instance.IsEnergy)
+                    // Energy and eco units take their fixed names before any node is examined,
+                    // told apart by the box node's software version as IsEnergy and IsEco do.
+                    var box = Nodes.FirstOrDefault(w => w.node == (long)MainNode.Box)?.swversion ?? "";
+                    if (box.StartsWith("16023") || box.StartsWith("19156"))
                     {
                         return Resources.AppResources.CommercialName_Box_Energy;
                     }
-                    else if (NornetixService.Instance.IsEco)
+                    else if (box.StartsWith("17017"))
                     {
                         return Resources.AppResources.CommercialName_Box_Eco;
                     }

@@ -93,19 +93,24 @@ namespace ZalleDex.Tests
         [Fact]
         public async Task ImportCopiesTheSettingsOfTheMatchingNodesOfASavedUnit()
         {
-            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
-            await using var eco = await BoxServer.StartAsync("eco", calibSeconds: 1);
-            OpenWizard(box, saved: eco);
+            await using var box = await BoxServer.StartAsync("eco", calibSeconds: 1);
+            await using var standard = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            // Two box settings changed on the saved unit; its node 6 is one the eco unit lacks.
+            standard.Unit.Answer("/boxconfigset", "?mod=VentCtrl&para=BalanceThresh&value=15");
+            standard.Unit.Answer("/boxconfigset", "?mod=VentCtrl&para=TempDependent&value=1");
+            OpenWizard(box, saved: standard);
 
             Tap("\"2\"");
             Phone.Do("tap ~BtnNext");
             Phone.Do("tap ~WizardStep2Cell");
             Assert.Contains("Settings imported", Phone.Do("tap ~BtnNext"));
 
-            // Nodes 1 to 4 of both units are the box and three valves: they take the eco unit's settings.
-            Until(box, u => (int)Node(u, 1)["config"]["Capacity"]["Val"] == 300
-                && (string)Node(u, 2)["config"]["Location"] == "Outdoor%20air"
-                && (int)Node(u, 4)["config"]["Capacity"]["Val"] == 100);
+            // Nodes 1 to 4 of both units are the box and three valves: they take the standard unit's settings.
+            Until(box, u => (int)Node(u, 1)["config"]["Capacity"]["Val"] == 325
+                && (string)Node(u, 2)["config"]["Location"] == "Living%20room"
+                && (int)Node(u, 4)["config"]["Capacity"]["Val"] == 45
+                && (int)u["boxconfigget"]["VentCtrl"]["BalanceThresh"]["Val"] == 15
+                && (int)u["boxconfigget"]["VentCtrl"]["TempDependent"]["Val"] == 1);
             Assert.Empty(global::Phone.Platform.Errors);
         }
 

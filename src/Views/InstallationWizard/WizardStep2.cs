@@ -154,11 +154,6 @@ namespace ZalleDex.Views.InstallationWizard
                 // call.
                 using (UserDialogs.Instance.Loading(AppResources.ApplicationLoading))
                 {
-                    // The whole box configuration of the chosen profile replaces the current one
-                    // in memory before any save runs, so every SaveBoxConfig call below sends the
-                    // imported values.
-                    NornetixService.Instance.NornetixJSON.BoxConfig = NornetixService.Instance.NornetixJSONList.Profiles[_SystemToImport.SystemUniqueID].BoxConfig;
-
                     // Saves the box settings one group at a time. A parameter enum value goes with
                     // a group when its name contains the group's name, so renaming either enum
                     // changes which parameters are saved with which group.
@@ -166,7 +161,13 @@ namespace ZalleDex.Views.InstallationWizard
                     {
                         foreach (ModelTypes.BoxConfigParameters item in Enum.GetValues(typeof(ModelTypes.BoxConfigParameters)))
                             if (item.ToString().Contains(enumBoxConfig.ToString()))
+                            {
+                                // The whole box configuration of the chosen profile replaces the
+                                // current one in memory before each save, since a save adopts the
+                                // unit's answer, so every SaveBoxConfig call sends the imported values.
+                                NornetixService.Instance.NornetixJSON.BoxConfig = NornetixService.Instance.NornetixJSONList.Profiles[_SystemToImport.SystemUniqueID].BoxConfig;
                                 await NornetixService.Instance.SaveBoxConfig(enumBoxConfig, item);
+                            }
                     }
 
                     // check nodes
@@ -183,7 +184,8 @@ namespace ZalleDex.Views.InstallationWizard
                         {
                             nodes.Add(new KeyValuePair<NodeConfig, NodeInfo>(node, importNodeInfo));
                         }
-                        else if (currentNodeInfo.devtype.Equals(importNodeInfo.devtype) && currentNodeInfo.subtype == importNodeInfo.subtype)
+                        // A node the current unit lacks is not of the same type.
+                        else if (currentNodeInfo?.devtype.Equals(importNodeInfo.devtype) == true && currentNodeInfo.subtype == importNodeInfo.subtype)
                         {
                             nodes.Add(new KeyValuePair<NodeConfig, NodeInfo>(node, importNodeInfo));
                         }

@@ -4,6 +4,12 @@
 // "nodes": [{"info": nodeinfoget, "config": nodeconfigget}]. Set-calls change these objects.
 // Failures: an unknown node answers 404 on JSON calls, an unknown module, parameter or value 400;
 // command calls answer 200 with FAILED (the app reads both as failure).
+// A calibration fails when its zones ask more flow than the fan delivers, i.e. more in all than
+// node 1's Capacity (m³/h): a plain unit's zones ask their valves' Capacity, the eco module's zones
+// QZone1Max + QZone2Max (in 0.1 m³/h, as the app's calibration page reads them). The unit finds
+// that out as its fan starts, so the calibration ends at once, with CalibIsValid false and error 1:
+// SPEED_TOO_HIGH on the box ("0x0001"), CALIB_ERROR_ILLEGAL_CONFIGURATION on the eco module
+// ("0x00000001").
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -120,7 +126,11 @@ public class Unit
             general["Time"] = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + clockOffset).ToString();
         if (calibStart == null)
             return;
-        var elapsed = DateTime.UtcNow - calibStart.Value;
+        var fan = State["ecoconfigget"]?["EcoFan"];
+        var asked = fan != null ? ((int)fan["QZone1Max"]["Val"] + (int)fan["QZone2Max"]["Val"]) / 10.0
+            : Nodes.Where(n => ((string)n["info"]["devtype"]).StartsWith("VLV")).Sum(n => (int)n["config"]["Capacity"]["Val"]);
+        var error = asked > (int)Node(1)["config"]["Capacity"]["Val"] ? 1 : 0;
+        var elapsed = error == 0 ? DateTime.UtcNow - calibStart.Value : calibTime;
         var eco = State["ecoinfoget"]?["EcoFanCalibInfo"];
         if (eco != null)
             eco["CalibRemainingTime"] = Math.Max(0, (int)Math.Ceiling((calibTime - elapsed).TotalSeconds));
@@ -131,9 +141,14 @@ public class Unit
         {
             section["CalibState"] = "IDLE";
             if (section.ContainsKey("CalibIsValid"))
-                section["CalibIsValid"] = true;
+                section["CalibIsValid"] = error == 0;
+            if (section.ContainsKey("CalibError"))
+                section["CalibError"] = CalibError(section, error);
         }
     }
+
+    /// <summary>A calibration error code as the section holds it: 8 hex digits on the eco module, 4 on the box.</summary>
+    static string CalibError(JsonObject section, int code) => "0x" + code.ToString(section.ContainsKey("CalibRemainingTime") ? "X8" : "X4");
 
     /// <summary>The calibration parts this unit has: box Calibration, EnergyCalib, eco EcoFanCalibInfo.</summary>
     IEnumerable<JsonObject> CalibSections() => new[]
@@ -152,7 +167,7 @@ public class Unit
                 if (section.ContainsKey("CalibIsValid"))
                     section["CalibIsValid"] = false;
                 if (section.ContainsKey("CalibError"))
-                    section["CalibError"] = section.ContainsKey("CalibRemainingTime") ? "0x00000000" : "0x0000";
+                    section["CalibError"] = CalibError(section, 0);
                 if (section.ContainsKey("CalibRemainingTime"))
                     section["CalibRemainingTime"] = section["CalibTotalTime"].DeepClone();
             }

@@ -117,8 +117,17 @@ namespace ZalleDex.Tests
             Tap("\"3\"");
             Phone.Do("tap ~btnNext");
 
+            // Zones that ask more than the unit's 325 m³/h: the calibration fails and the step starts again.
+            Type("Entry \"90\"", "150");
+            Type("Entry \"60\"", "150");
+            Phone.Do("tap ~btnNext");
+            Assert.Contains("The calibration failed: Speed is too high", Phone.WaitFor("-- alert"));
+            Phone.Do("choose OK");
+            Phone.Do("tap ~btnNext");
+
             Tap("\"+\"");
-            Type("Entry \"90\"", "50");
+            Type("Entry \"150\"", "50");
+            Type("Entry \"150\"", "60");
             var screen = Type("Entry \"0\"", "47");
             Assert.Contains("\"95 m³/h\"", screen);
             Assert.Contains("Calibration in progress", Phone.Do("tap ~btnNext"));
@@ -131,6 +140,31 @@ namespace ZalleDex.Tests
             }
             Assert.Equal(new[] { 50, 45 }, Saved().InletExhaustVents[2].Select(v => v.ValueDesired));
             Assert.Contains("WizardStep4", Phone.Do("tap ~btnNext"));
+            Assert.Empty(global::Phone.Platform.Errors);
+        }
+
+        [Fact]
+        public async Task TwoZoneEnergyUnitProgramsZone2AndWantsSupplyFlowsThatAddUpToTheExtract()
+        {
+            await using var box = await BoxServer.StartAsync("energy2", calibSeconds: 1);
+            OpenWizard(box);
+            Tap("\"5\"");
+            Tap("Program zone 2");
+            Phone.Do("tap ~AddProgramPointEveryDayButton");
+            Phone.Do("type ~pointTimePicker 12:15");
+            Assert.Contains("Point 3: 12:15", Phone.Do("tap ~btnSave"));
+            Assert.Equal("12:15", (string)JsonNode.Parse(box.Unit.Answer("/boxprogramget", "").Body)["Zone2"]["Everyday"]["Point3"]["Time"]);
+
+            Phone.Do("tap ~BtnBack");
+            Tap("\"3\"");
+            Phone.Do("tap ~btnNext");
+            // SUP1 + SUP2 (100 + 120) against ETA: 270 is refused, 220 taken.
+            Type("Entry \"150\"", "100");
+            Assert.Contains("Supply flow 1 plus supply flow 2 must equal the extract flow", Phone.Do("tap ~btnNext"));
+            Phone.Do("choose OK");
+            Type("Entry \"270\"", "220");
+            Assert.Contains("Supply fan pressure", Phone.Do("tap ~btnNext"));
+            Until(box, u => (int)u["boxconfigget"]["Energy"]["CalibQinZone1"]["Val"] == 100);
             Assert.Empty(global::Phone.Platform.Errors);
         }
 

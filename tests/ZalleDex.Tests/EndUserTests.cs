@@ -237,7 +237,7 @@ namespace ZalleDex.Tests
         }
 
         [Fact]
-        public async Task MoreOpensTheMakersSiteAndShowsTheVersion()
+        public async Task MoreOpensTheMakersSiteAndTheHelpPageAndShowsTheVersion()
         {
             await using var box = await HomeUnit.StartAsync("standard");
             OpenHome();
@@ -248,6 +248,9 @@ namespace ZalleDex.Tests
                 Assert.Contains($"Version {typeof(App).Assembly.GetName().Version}", Phone.Do("tap ~\"More\""));
                 Phone.Do("choose About");
                 Assert.Contains("phone: opens http://www.vendor.example/", output.ToString());
+                Phone.Do("tap ~\"More\"");
+                Assert.Contains("Questions about your ventilation system?", Phone.Do("choose FAQ and help"));
+                Assert.Contains("StatusPage", Phone.Do("tap ~btGoBack"));
                 Phone.Do("tap ~\"More\"");
                 Assert.DoesNotContain("action sheet", Phone.Do($"choose Version {typeof(App).Assembly.GetName().Version}"));
             }

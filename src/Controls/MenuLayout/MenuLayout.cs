@@ -294,7 +294,7 @@ namespace ZalleDex.Controls.MenuLayout
         }
 
         /// <summary>
-        /// The sheet has two navigation options, an About link that opens an external URI, and a
+        /// The sheet has three navigation options, an About link that opens an external URI, and a
         /// version row. The version row has a null action, so tapping it only closes the sheet.
         /// </summary>
         private void NavMore_OnSelected(object sender, EventArgs e)
@@ -304,6 +304,7 @@ namespace ZalleDex.Controls.MenuLayout
             actionSheet.Cancel = new ActionSheetOption(AppResources.MenuMoreCancel, null);
             actionSheet.Add(AppResources.MenuMoreChooseSystem, async() => { await Navigation.ToPageWithoutNavigationBar<ChooseSystemPage>(); });
             actionSheet.Add(AppResources.MenuMoreChooseProfile, async () => { await Navigation.ToPageWithoutNavigationBar<ChooseProfilePage>(); });
+            actionSheet.Add(AppResources.FaqAndHelpPageTitle, async () => { await Navigation.ToPageWithoutNavigationBar<Views.More.FaqAndHelpPage>(); });
             actionSheet.Add(AppResources.MenuMoreAbout, () => { Device.OpenUri(new Uri("http://www.vendor.example/")); });
             // If no platform service is registered, the null-conditional leaves the argument null,
             // and string.Format puts an empty string in its place.

@@ -61,9 +61,9 @@ namespace ZalleDex.Tests
 
         static string Calib(JsonObject unit) => (string)unit["boxinfoget"]["Calibration"]["CalibState"];
 
-        /// <summary>The standard unit's profile as the app saved it in the phone's data folder.</summary>
-        static NornetixJSON Saved() => JsonConvert.DeserializeObject<NornetixJSONList>(File.ReadAllText(
-            Path.Combine(global::Phone.Platform.DataFolder, "NornetixBoxData", Constants.Confs.Filename))).Profiles["RS12345678"];
+        /// <summary>The unit's profile (the standard unit's by default) as the app saved it in the phone's data folder.</summary>
+        static NornetixJSON Saved(string serial = "RS12345678") => JsonConvert.DeserializeObject<NornetixJSONList>(File.ReadAllText(
+            Path.Combine(global::Phone.Platform.DataFolder, "NornetixBoxData", Constants.Confs.Filename))).Profiles[serial];
 
         [Fact]
         public async Task PairingSwitchesInstallModeAndBlinksLinksAndNamesComponents()
@@ -210,26 +210,36 @@ namespace ZalleDex.Tests
         [Fact]
         public async Task HomeSettingsAreSavedAndFinishingSendsTheQueuedOnesAndStopsTheCalibration()
         {
-            await using var box = await BoxServer.StartAsync("standard", calibSeconds: 1);
+            await using var box = await BoxServer.StartAsync("novalves", calibSeconds: 1);
             OpenWizard(box);
+            // Without valves, step 3 queues the calibration mode for the end.
+            Tap("\"3\"");
+            Phone.Do("tap ~btnNext");
+            Tap("Calibration at level 2");
+            Phone.Do("tap ~btnNext");
+            Phone.Do("tap ~btnNext");
+            Phone.Do("tap ~btnNext");
+            Phone.WaitFor("\"00:00\"");
+            Assert.Contains("WizardStep4", Phone.Do("tap ~btnNext"));
             // The unit is still in its max-flow mode, as a calibration leaves it.
             await new HttpClient().GetStringAsync(box.Url + "/boxsetcalib?set=ConfigMax");
             Tap("\"5\"");
 
-            Tap("NornetixLabel \"2\"");
+            Tap("NornetixLabel \"1\"");
             Assert.Contains("Type of home", Phone.Do("tap ~\"Next\""));
-            Assert.Equal(2, Saved().BoxConfig.Fan.HeadCount.Val);
+            Assert.Equal(1, Saved("RS23456789").BoxConfig.Fan.HeadCount.Val);
             lock (box.Unit)
                 Assert.Equal(3, (int)box.Unit.State["boxconfigget"]["Fan"]["HeadCount"]["Val"]);
-            Phone.Do("tap ~House");
+            Phone.Do("tap ~Apartment");
             Assert.Contains("Project information", Phone.Do("tap ~\"Next\""));
             Type("Entry \"\"", "Jansen");
+            // The periodic refresh re-reads the unit's config before the end.
+            Assert.True(await NornetixService.Instance.RefreshFile());
             Assert.Contains("Installation complete", Phone.Do("tap ~\"Next\""));
 
-            var saved = Saved();
-            Assert.Equal(1, saved.BoxConfig.Fan.GroundBound.Val);
-            Assert.Equal("Jansen", saved.ProjectInformation.ProjectOwner);
-            Until(box, u => (int)u["boxconfigget"]["Fan"]["HeadCount"]["Val"] == 2 && Calib(u) == "IDLE");
+            Assert.Equal("Jansen", Saved("RS23456789").ProjectInformation.ProjectOwner);
+            Until(box, u => (int)u["boxconfigget"]["Fan"]["HeadCount"]["Val"] == 1 && (int)u["boxconfigget"]["Fan"]["GroundBound"]["Val"] == 0
+                && (int)u["boxconfigget"]["Fan"]["CalibOnMan2"]["Val"] == 1 && Calib(u) == "IDLE");
             Assert.Contains("SystemConfigurationPage", Phone.Do("tap ~Close"));
             Assert.Empty(global::Phone.Platform.Errors);
         }

@@ -526,10 +526,11 @@ namespace ZalleDex.Views.InstallationWizard
                                 // Save command later...
                                 NornetixService.Instance.NornetixJSON.BoxConfig.Fan.CalibOnMan2.Val = calibrationMode;
 
-                                // The queued action captures no value; it saves whatever
-                                // CalibOnMan2 holds when it runs.
+                                // The queued action sets the chosen mode again just before it
+                                // saves, since the config may have been re-read from the unit by then.
                                 App.AddWizardAction(new TaskReference(() =>
                                 {
+                                    NornetixService.Instance.NornetixJSON.BoxConfig.Fan.CalibOnMan2.Val = calibrationMode;
                                     return NornetixService.Instance.SaveBoxConfig(Constants.ModelTypes.BoxConfig.Fan, Constants.ModelTypes.BoxConfigParameters.Fan_CalibOnMan2);
                                 }));
 
@@ -583,6 +584,7 @@ namespace ZalleDex.Views.InstallationWizard
 
                                 App.AddWizardAction(new TaskReference(() =>
                                 {
+                                    NornetixService.Instance.NornetixJSON.BoxConfig.Fan.CalibOnMan2.Val = calibrationMode;
                                     return NornetixService.Instance.SaveBoxConfig(Constants.ModelTypes.BoxConfig.Fan, Constants.ModelTypes.BoxConfigParameters.Fan_CalibOnMan2);
                                 }));
 

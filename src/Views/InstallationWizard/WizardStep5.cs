@@ -114,13 +114,18 @@ namespace ZalleDex.Views.InstallationWizard
                         {
                             // The value is written to the JSON model and saved to the file first;
                             // sending it to the unit is only queued, so it still happens when no
-                            // box is connected at this point.
+                            // box is connected at this point. The queued action sets it again just
+                            // before it saves, since the config may have been re-read by then.
                             NornetixService.Instance.NornetixJSON.BoxConfig.Fan.HeadCount.Val = _headCount;
 
                             await NornetixService.Instance.SaveFile();
 
                             // on sauvegarde la modification côté box (queue)
-                            App.AddWizardAction(new TaskReference(() => NornetixService.Instance.SaveBoxConfig(ModelTypes.BoxConfig.Fan, ModelTypes.BoxConfigParameters.Fan_HeadCount)));
+                            App.AddWizardAction(new TaskReference(() =>
+                            {
+                                NornetixService.Instance.NornetixJSON.BoxConfig.Fan.HeadCount.Val = _headCount;
+                                return NornetixService.Instance.SaveBoxConfig(ModelTypes.BoxConfig.Fan, ModelTypes.BoxConfigParameters.Fan_HeadCount);
+                            }));
 
                             StepB();
                         }
@@ -139,11 +144,17 @@ namespace ZalleDex.Views.InstallationWizard
                 }
                 else if (wizardLayout.SelectedBadge == Constants.WizardStepBadgeType.C)
                 {
-                    // Building type is saved only here, on the last screen, while head count is
-                    // saved when leaving screen A.
+                    // Building type is saved and queued only here, on the last screen, while head
+                    // count is saved and queued when leaving screen A.
                     NornetixService.Instance.NornetixJSON.BoxConfig.Fan.GroundBound.Val = _groundBound;
 
                     await NornetixService.Instance.SaveFile();
+
+                    App.AddWizardAction(new TaskReference(() =>
+                    {
+                        NornetixService.Instance.NornetixJSON.BoxConfig.Fan.GroundBound.Val = _groundBound;
+                        return NornetixService.Instance.SaveBoxConfig(ModelTypes.BoxConfig.Fan, ModelTypes.BoxConfigParameters.Fan_GroundBound);
+                    }));
 
                     // Calibration stop is queued and the wizard completes only while a box is
                     // connected; otherwise the alert is shown and the user stays on this screen.

@@ -5,7 +5,7 @@ namespace ZalleDex.Behaviors
 {
     public class IPAddressBehavior : Behavior<Entry>
     {
-        const string ipRegex = @"\b\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}\b";
+        const string ipRegex = @"\A\s*(?:(?:25[0-5]|2[0-4]\d|[01]?\d?\d)\.){3}(?:25[0-5]|2[0-4]\d|[01]?\d?\d)(?::\d{1,5})?\s*\z";
         /// <summary>
         /// Read-only key lets only this behavior set IsValid, while bindings can still observe it.
         /// </summary>

@@ -431,7 +431,7 @@ namespace ZalleDex.Controls.ConnectionsGraph
                             // spacing for each earlier line.
                             canvas.DrawText(temporaryDeviceName, componentRect.MidX, (componentRect.Bottom + ((numberOfLine + ((numberOfLine - 1) * 0.2f))) * textPaint.TextSize), textPaint);
                             numberOfLine += 1;
-                            temporaryDeviceName = word;
+                            temporaryDeviceName = word + " ";
 
                         }
                         else

@@ -276,6 +276,7 @@ namespace ZalleDex.Controls.CustomLabel
 		public void txtDescription_Unfocused(object sender, FocusEventArgs e)
 		{
 			// Committing writes the entry text back; an empty title leaves the label hidden.
+			this.DescriptionText = this.txtDescription.Text;
 			this.lbDescription.HtmlText = this.txtDescription.Text;
 			this.lbDescription.IsVisible = this.txtDescription.Text != string.Empty;
 			this.txtDescription.IsVisible = false;

@@ -130,14 +130,16 @@ namespace ZalleDex.Controls.Gauge
 			propertyName: "IndicatorNowColor",
 			returnType: typeof(Color),
 			declaringType: typeof(Gauge),
-			defaultValue: NornetixColor.Green);
+			defaultValue: NornetixColor.Green,
+			propertyChanged: (bindable, oldValue, newValue) => ((Gauge)bindable)._indicator.Color = (Color)newValue);
 
 		public static readonly BindableProperty IndicatorAVGColorProperty =
 			BindableProperty.Create(
 			propertyName: "IndicatorAVGColor",
 			returnType: typeof(Color),
 			declaringType: typeof(Gauge),
-			defaultValue: Color.Black);
+			defaultValue: Color.Black,
+			propertyChanged: (bindable, oldValue, newValue) => ((Gauge)bindable)._indicator2.Color = (Color)newValue);
 
 		public static readonly BindableProperty NowValueProperty =
 			BindableProperty.Create(

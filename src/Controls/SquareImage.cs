@@ -19,6 +19,7 @@ namespace ZalleDex.Controls
         public static readonly BindableProperty StrokeSizeProperty = BindableProperty.Create(nameof(StrokeSize), typeof(int), typeof(SquareImage), 6);
         public static readonly BindableProperty PairComponentProperty = BindableProperty.Create(nameof(PairComponent), typeof(PairComponents), typeof(SquareImage));
         private RoundedBox bv;
+        private Image bodyImage;
 
         public Color BorderColor
         {
@@ -74,7 +75,7 @@ namespace ZalleDex.Controls
 
         public SquareImage()
         {
-            var bodyImage = new Image
+            bodyImage = new Image
             {
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
@@ -140,6 +141,16 @@ namespace ZalleDex.Controls
             if (Equals(propertyName, nameof(CornerRadius)))
             {
                 bv.CornerRadius = CornerRadius;
+            }
+
+            if (Equals(propertyName, nameof(ImageHeightRequest)))
+            {
+                bodyImage.HeightRequest = ImageHeightRequest;
+            }
+
+            if (Equals(propertyName, nameof(ImageWidthRequest)))
+            {
+                bodyImage.WidthRequest = ImageWidthRequest;
             }
 
             base.OnPropertyChanged(propertyName);

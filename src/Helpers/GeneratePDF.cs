@@ -100,7 +100,8 @@ namespace ZalleDex.Helpers
 
             // Subscribed after the footer is assigned, because the handler reads
             // MainFooter.Content[0].
-            pdfDocument.PageCompleted += Document_PageCompleted;
+            if (pdfDocument.HeadersFooters.MainFooter != null)
+                pdfDocument.PageCompleted += Document_PageCompleted;
 
             var subtitle = new PdfFormattedParagraph() { SpacingBefore = 20, SpacingAfter = 5 };
             subtitle.Blocks.Add(new PdfFormattedTextBlock(AppResources.PDFReportProjectInfo, new PdfStandardFont(PdfStandardFontFace.HelveticaBold, 16)));
@@ -493,10 +494,10 @@ namespace ZalleDex.Helpers
                         // Uses the entered system type when it is non-empty. Otherwise it falls
                         // back to the box description with markup tags stripped (the lazy pattern
                         // turns "<b>X</b>" into "X").
-                        Name = NornetixService.Instance.NornetixJSON.ProjectInformation.VentilationSystemType != "" ? NornetixService.Instance.NornetixJSON.ProjectInformation?.VentilationSystemType : Regex.Replace(NornetixService.Instance.NornetixJSON.BoxDescription, "<.*?>", string.Empty),
+                        Name = NornetixService.Instance.NornetixJSON.ProjectInformation?.VentilationSystemType != "" ? NornetixService.Instance.NornetixJSON.ProjectInformation?.VentilationSystemType : Regex.Replace(NornetixService.Instance.NornetixJSON.BoxDescription, "<.*?>", string.Empty),
                         Description = AppResources.PDFReportTypeVentilationSystem_Description1,
                         DescriptionSubscript = AppResources.PDFReportTypeVentilationSystem_Description1Subscript,
-                        Value = NornetixService.Instance.NornetixJSON.ProjectInformation.VentilationSystemFreducHeat != "0.0" ? NornetixService.Instance.NornetixJSON.ProjectInformation.VentilationSystemFreducHeat : ""
+                        Value = NornetixService.Instance.NornetixJSON.ProjectInformation?.VentilationSystemFreducHeat != "0.0" ? NornetixService.Instance.NornetixJSON.ProjectInformation?.VentilationSystemFreducHeat : ""
                     },
                     new TypeVentilation()
                     {

@@ -13,6 +13,7 @@ namespace ZalleDex.Models
         private bool _isRecurringTaskRunning { get; set; }
 
         private readonly TimeSpan _interval;
+        private int _timerGeneration;
         #endregion
 
         #region Properties
@@ -42,9 +43,10 @@ namespace ZalleDex.Models
 
             // Stop only clears this flag; the timer ends at its next tick by returning false.
             _isRecurringTaskRunning = true;
+            var generation = ++_timerGeneration;
             Device.StartTimer(_interval, () => 
             {
-                if (_isRecurringTaskRunning)
+                if (_isRecurringTaskRunning && generation == _timerGeneration)
                 {
                     // RESOLVES BUG ON IOS THAT RETURN MESSAGE CONNECTING AFTER RETURNING FROM BACKGROUND/CLOSE APP; KEEP IT THAT WAY
                     if (Device.RuntimePlatform == Device.iOS) { _task(); 

@@ -1280,9 +1280,8 @@ namespace ZalleDex
         }
 
         /// <summary>
-        /// Returns true even when storage permission is refused or the platform Save throws,
-        /// because both cases are caught inside and fall through to "return true". True therefore
-        /// means only that the list was serialized, not that the file was written. False comes only
+        /// Returns false when storage permission is refused or the platform Save throws. True
+        /// means the list was serialized and handed to the platform Save. False also comes
         /// from stamping or serialization failing, for example when no profile exists for the
         /// current BoxUniqueID.
         /// </summary>
@@ -1313,10 +1312,14 @@ namespace ZalleDex
                     {
                         await DependencyService.Get<IMethodsPlatforms>().Save(Constants.Confs.Filename, stream);
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 catch (Exception ex)
                 {
-
+                    return false;
                 }
 
                 return true;

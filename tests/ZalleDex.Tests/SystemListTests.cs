@@ -160,10 +160,10 @@ namespace ZalleDex.Tests
             OpenList(() => Save("127.0.0.1"));
 
             Menu("Home", "Rename");
-            var screen = Phone.Do("type ~txtDescription Attic");
-            Assert.Contains("\"Attic\"", screen);
-            Assert.Contains("\"location\":\"Attic\"", found.Unit.Answer("/nodeinfoget", "?node=1").Body);
-            Assert.Equal("Attic", (await NornetixService.Instance.ReadFile()).Profiles["RS12345678"].Nodes.Single(n => n.node == 1).location);
+            var screen = Phone.Do("type ~txtDescription Attic & loft");
+            Assert.Contains("\"Attic & loft\"", screen);
+            Assert.Contains("\"location\":\"Attic%20%26%20loft\"", found.Unit.Answer("/nodeinfoget", "?node=1").Body);
+            Assert.Equal("Attic & loft", (await NornetixService.Instance.ReadFile()).Profiles["RS12345678"].Nodes.Single(n => n.node == 1).location);
             Assert.Empty(Platform.Errors);
         }
 

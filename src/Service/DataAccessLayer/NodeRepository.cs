@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -255,7 +256,7 @@ namespace ZalleDex.Service.DataAccessLayer
 
         /// <summary>
         /// A null nodeValue sends an empty "value=" parameter; any other value is sent as its
-        /// ToString() text, which follows the current culture for numbers.
+        /// invariant-culture text.
         /// </summary>
         public async Task<NodeConfig> SetConfig(long nodeNumber, string nodeParameter, object nodeValue)
         {
@@ -263,8 +264,8 @@ namespace ZalleDex.Service.DataAccessLayer
             {
                 try
                 {
-                    // The parameter name and value are not URL-escaped.
-                    var httpResponse = await _client.GetAsync($"http://{Constants.Network.BoxNetworkIPAddress}/nodeconfigset?node={nodeNumber.ToString()}&para={nodeParameter}&value={nodeValue?.ToString()}");
+                    // The value is URL-escaped.
+                    var httpResponse = await _client.GetAsync($"http://{Constants.Network.BoxNetworkIPAddress}/nodeconfigset?node={nodeNumber.ToString()}&para={nodeParameter}&value={Uri.EscapeDataString(Convert.ToString(nodeValue, CultureInfo.InvariantCulture))}");
                     httpResponse.EnsureSuccessStatusCode();
 
                     var response = await httpResponse.Content.ReadAsStringAsync();

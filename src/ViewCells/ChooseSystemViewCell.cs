@@ -78,12 +78,6 @@ namespace ZalleDex.ViewCells
             // The command comes from a separately created ChooseSystemPageViewModel, not from the
             // cell's binding context.
             deleteAction.SetBinding(MenuItem.CommandProperty, new Binding("DeleteCommand", source: new ChooseSystemPageViewModel()));
-            deleteAction.Clicked += (object sender, EventArgs e) =>
-            {
-                // The parameter is bound to "." so it is the SystemItem this cell shows.
-                var item = (SystemItem) ((MenuItem) sender).CommandParameter;
-                deleteAction.Command.Execute(item);
-            };
 
             MenuItem renameAction = new MenuItem { Text = AppResources.ChooseSystemPageRename };
             renameAction.Clicked += (object sender, EventArgs e) =>

@@ -313,13 +313,17 @@ namespace ZalleDex.ViewCells
             // not VIRT.
             imageGreenFinger.IsVisible = PairComponent != null && (PairComponent.NodeID == 1 || !PairComponent.NodeInfo.IsVIRT());
 
-            // The green outline is applied only when linking is active. This method never resets
-            // it.
+            // The green outline is applied only when linking is active, and cleared otherwise.
             if (PairComponent != null && PairComponent.IsLinkingActive)
             {
                 HorizontalContainer.OutlineWidth = 2;
                 HorizontalContainer.OutlineRadius = 3;
                 HorizontalContainer.OutlineColor = NornetixColor.Green;
+            }
+            else
+            {
+                HorizontalContainer.OutlineWidth = 0;
+                HorizontalContainer.OutlineColor = Color.Transparent;
             }
         }
         #endregion

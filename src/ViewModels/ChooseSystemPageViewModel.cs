@@ -101,10 +101,13 @@ namespace ZalleDex.ViewModels
                     // Saved profiles are read first; discovered boxes are then merged into this
                     // list by serial number.
                     List<SystemItem> listItems = await NornetixService.Instance.GetSystemItems(onlineCheck: false, isInitOnlineCheck: true);
-                    IReadOnlyList<IZeroconfHost> hosts = await ZeroconfResolver.ResolveAsync("_http._tcp.local.");
+                    IReadOnlyList<IZeroconfHost> hosts = new List<IZeroconfHost>();
+                    try { hosts = await ZeroconfResolver.ResolveAsync("_http._tcp.local."); } catch (Exception) { }
 
                     foreach (IZeroconfHost host in hosts)
                     {
+                        try
+                        {
                         if (host.DisplayName.StartsWith("NORNETIX"))
                         {
                             // NodeService reads from Network.BoxNetworkIPAddress, so it is pointed
@@ -151,6 +154,8 @@ namespace ZalleDex.ViewModels
                                 }
                             }
                         }
+                        }
+                        catch (Exception) { }
                     }
 
                     // Online systems sort first; assigning a new collection raises one SystemItems

@@ -35,15 +35,15 @@ namespace ZalleDex.ViewModels.Notifications
 		}
         private int _notificationCritical = 0;
         /// <summary>
-        /// Change notifications are raised under names that differ from the property names, so
-        /// bindings to numberOfErrors and the other counts are not refreshed.
+        /// Change notifications are raised under the property names, so bindings to
+        /// numberOfErrors and the other counts are refreshed.
         /// </summary>
         public int numberOfErrors {
             get { return _notificationCritical; }
             set 
             { 
                 _notificationCritical = value;
-                OnPropertyChanged("NotificationCritical");
+                OnPropertyChanged("numberOfErrors");
             }
         }
 		private int _notificationWarning = 0;
@@ -53,7 +53,7 @@ namespace ZalleDex.ViewModels.Notifications
 			set
 			{
 				_notificationWarning = value;
-				OnPropertyChanged("NotificationWarning");
+				OnPropertyChanged("numberOfWarnings");
 			}
 		}
         private int _notificationInfo = 0;
@@ -63,7 +63,7 @@ namespace ZalleDex.ViewModels.Notifications
 			set
 			{
 				_notificationInfo = value;
-				OnPropertyChanged("NotificationInfo");
+				OnPropertyChanged("numberOfInfos");
 			}
 		}
         private string _DescriptionText;

@@ -288,7 +288,7 @@ namespace ZalleDex.Tests
                 Assert.Contains("-- alert \"Not calibrated\"", Phone.Do("tap ~menu_installer_calibration"));
                 Assert.Contains("SystemConfigurationPage", Phone.Do("choose OK"));
             }
-            foreach (var (unit, zone) in new[] { ("energy", "\"Extract\""), ("eco", "\"Extract valve, zone 2 (4) - 1000 m³/h\"") })
+            foreach (var (unit, zone) in new[] { ("energy", "\"Extract\""), ("eco", "\"Extract valve, zone 2 (4) - 100 m³/h\"") })
             {
                 await using var box = await BoxServer.StartAsync(unit);
                 Home(box);

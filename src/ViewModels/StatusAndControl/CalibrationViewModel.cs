@@ -194,7 +194,7 @@ namespace ZalleDex.ViewModels.StatusAndControl
                                             PressureValve = NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val,
                                             ZoneImage = node.NodeImageInfo.Image,
                                             ZoneName = zoneTitle,
-                                            ZoneDetail = (zoneDetail != "" ? zoneDetail + " - " : "") + NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.QZone1Max.Val + " m³/h"
+                                            ZoneDetail = (zoneDetail != "" ? zoneDetail + " - " : "") + (int)(0.1 * NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.QZone1Max.Val) + " m³/h"
                                         });
                                         break;
                                     case 4:
@@ -208,7 +208,7 @@ namespace ZalleDex.ViewModels.StatusAndControl
                                             PressureValve = NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val,
                                             ZoneImage = node.NodeImageInfo.Image,
                                             ZoneName = zoneTitle,
-                                            ZoneDetail = (zoneDetail != "" ? zoneDetail + " - " : "") + NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.QZone2Max.Val + " m³/h"
+                                            ZoneDetail = (zoneDetail != "" ? zoneDetail + " - " : "") + (int)(0.1 * NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.QZone2Max.Val) + " m³/h"
                                         });
                                         break;
                                 }

@@ -19,6 +19,8 @@ namespace ZalleDex.Views
 	{
         ChooseSystemPageViewModel ViewModel => BindingContext as ChooseSystemPageViewModel;
 
+        bool _initialLoadDone;
+
         public ChooseSystemPage ()
 		{
 			InitializeComponent();
@@ -59,6 +61,7 @@ namespace ZalleDex.Views
                 ChooseSystemStack.Padding = new Thickness(20, 10, 20, 20);
 
             await ViewModel.ExecuteLoadCommand();
+            _initialLoadDone = true;
 
             // Subscribed only after the first load completes, so a "Delete" message reloads the
             // list from then on.
@@ -66,6 +69,19 @@ namespace ZalleDex.Views
             {
                 await ViewModel.ExecuteLoadCommand();
             });
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (_initialLoadDone)
+            {
+                MessagingCenter.Unsubscribe<ChooseSystemPage>(this, "Delete");
+                MessagingCenter.Subscribe<ChooseSystemPage>(this, "Delete", async (sender) =>
+                {
+                    await ViewModel.ExecuteLoadCommand();
+                });
+            }
         }
 
         protected override void OnDisappearing()

@@ -103,7 +103,8 @@ namespace ZalleDex.Views
             if (component.NodeInfo.addr != component.NodeInfo.hop_via && (int)(NodeTypes.NodeNetwork)component.NodeInfo.netw == (int)NodeTypes.NodeNetwork.RF)
             {
                 ConnectionsGraph.Component hopComponent = NornetixService.Instance.NornetixJSON.Nodes?.Where(x => x.addr == component.NodeInfo.hop_via && (int)(NodeTypes.NodeNetwork)x.netw == (int)NodeTypes.NodeNetwork.RF).Select(s => new ConnectionsGraph.Component { NodeInfo = s }).FirstOrDefault();
-                nodes.Add(hopComponent);
+                if (hopComponent != null)
+                    nodes.Add(hopComponent);
             }
 
             // Converts a raw signal byte to dBm as ((raw - 128) / 2) - 74, with integer division

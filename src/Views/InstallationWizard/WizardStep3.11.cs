@@ -89,24 +89,26 @@ namespace ZalleDex.Views.InstallationWizard
             var btnplus = Helpers.Controls.CreateBadge(60, 40, "+", NornetixColor.Green, LayoutOptions.Center);
             btnplus.Box.BoxNotification = true;
 
+            Action showFanSpeed = null;
+
             // The step is bounded by the local max captured when the page was built. One tap
             // changes the value by exactly 1 and writes it into the eco zone value chosen by
             // ptype. That value reaches the unit on the next tick, not on the tap itself.
             btnplus.Tapped += (s, e) => {
-                if (FanSpeed < max)
+                if (fanSpeed < max)
                 {
-                    FanSpeed++;
+                    fanSpeed++;
                     if (ptype == EnergyCalibType.sup2)
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = FanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = fanSpeed;
                     }
                     else
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = FanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
                     }
-                    // Raised by hand so the FanSpeed binding runs again through
+                    // Run by hand so the label binding runs again through
                     // IntToPascalConverter.
-                    OnPropertyChanged("FanSpeed");
+                    showFanSpeed?.Invoke();
                 }
             };
 
@@ -116,18 +118,18 @@ namespace ZalleDex.Views.InstallationWizard
             // This is the mirror of the plus handler. Taps at min are ignored, so the value never
             // drops below the bound captured at build time.
             btnminus.Tapped += (s, e) => {
-                if (FanSpeed > min)
+                if (fanSpeed > min)
                 {
-                    FanSpeed--;
+                    fanSpeed--;
                     if (ptype == EnergyCalibType.sup2)
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = FanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = fanSpeed;
                     }
                     else
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = FanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
                     }
-                    OnPropertyChanged("FanSpeed");
+                    showFanSpeed?.Invoke();
                 }
             };
 
@@ -136,9 +138,10 @@ namespace ZalleDex.Views.InstallationWizard
             fanSpeedLabel.HorizontalOptions = LayoutOptions.Center;
             fanSpeedLabel.HorizontalTextAlignment = TextAlignment.Center;
             fanSpeedLabel.FontSize = 36;
-            // The binding is one-way with this page as source. The label shows FanSpeed converted
-            // by IntToPascalConverter and never writes back.
-            fanSpeedLabel.SetBinding(Label.TextProperty, new Binding("FanSpeed", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: this));
+            // The binding is one-way with the current eco zone value as source. The label shows it
+            // converted by IntToPascalConverter and never writes back.
+            showFanSpeed = () => fanSpeedLabel.SetBinding(Label.TextProperty, new Binding(".", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: fanSpeed));
+            showFanSpeed();
 
             // The same 1 to 100 rule as the eco tick, so the first frame matches later updates.
             if (pfanspeed != 0 && pfanspeed <= 100)
@@ -180,9 +183,8 @@ namespace ZalleDex.Views.InstallationWizard
         /// </summary>
         public async void RenderStep(EnergyCalibType? type = null)
         {
-            // The nullable argument is cast directly, so a call with no argument does not reach
-            // the code below.
-            ptype = (EnergyCalibType)type;
+            // A call with no argument is treated as zone 1, matching the else branches below.
+            ptype = type ?? EnergyCalibType.sup1;
             string title = "";
             string subtitle = "";
             int max;
@@ -241,6 +243,8 @@ namespace ZalleDex.Views.InstallationWizard
             var btnplus = Helpers.Controls.CreateBadge(60, 40, "+", NornetixColor.Green, LayoutOptions.Center);
             btnplus.Box.BoxNotification = true;
 
+            Action showFanSpeed = null;
+
             // The closure keeps its own copy of fanSpeed from build time. Repeated taps build on
             // that copy, not on a value re-read from the config.
             btnplus.Tapped += (s, e) => {
@@ -255,9 +259,8 @@ namespace ZalleDex.Views.InstallationWizard
                     {
                         NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
                     }
-                    // This raises FanSpeed, but the label's getter reads the energy config, which
-                    // these taps do not change.
-                    OnPropertyChanged("FanSpeed");
+                    // This rebinds the label to the value just changed.
+                    showFanSpeed?.Invoke();
                 }
             };
 
@@ -276,7 +279,7 @@ namespace ZalleDex.Views.InstallationWizard
                     {
                         NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
                     }
-                    OnPropertyChanged("FanSpeed");
+                    showFanSpeed?.Invoke();
                 }
             };
 
@@ -285,7 +288,8 @@ namespace ZalleDex.Views.InstallationWizard
             fanSpeedLabel.HorizontalOptions = LayoutOptions.Center;
             fanSpeedLabel.HorizontalTextAlignment = TextAlignment.Center;
             fanSpeedLabel.FontSize = 36;
-            fanSpeedLabel.SetBinding(Label.TextProperty, new Binding("FanSpeed", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: this));
+            showFanSpeed = () => fanSpeedLabel.SetBinding(Label.TextProperty, new Binding(".", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: fanSpeed));
+            showFanSpeed();
 
             // Initial text, using the same 1 to 100 rule as the eco tick.
             if (pfanspeed != 0 && pfanspeed <= 100)

@@ -130,10 +130,18 @@ namespace ZalleDex.Tests
             Phone.Do("choose OK");
             Phone.Do("tap ~btnNext");
 
+            // A zone over its maximum keeps Next off while another zone is edited; removing a vent frees it.
             Tap("\"+\"");
-            Type("Entry \"150\"", "50");
-            Type("Entry \"150\"", "60");
-            var screen = Type("Entry \"0\"", "47");
+            Type("Entry \"150\"", "140");
+            Type("Entry \"0\"", "100");
+            Assert.Matches("btnNext \"[^\"]*\" \\(disabled\\)", Type("Entry \"150\"", "60"));
+            var screen = Tap("\"-\"");
+            Assert.Contains("\"100 m³/h\"", screen);
+            Assert.DoesNotMatch("btnNext \"[^\"]*\" \\(disabled\\)", screen);
+
+            Tap("\"+\"");
+            Type("Entry \"100\"", "50");
+            screen = Type("Entry \"0\"", "47");
             Assert.Contains("\"95 m³/h\"", screen);
             Assert.Contains("Calibration in progress", Phone.Do("tap ~btnNext"));
 

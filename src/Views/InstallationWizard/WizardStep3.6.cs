@@ -243,7 +243,7 @@ namespace ZalleDex.Views.InstallationWizard
                         if (suma > zone.ZoneMaxFlow)
                         {
                             zone.ZoneFlow = suma;
-                            btnNext.IsEnabled = false;
+                            UpdateNextButtons();
                             foreach(StackLayout item in contextBackgroundColor){
                                 item.BackgroundColor = NornetixColor.Red;
                             } 
@@ -252,7 +252,7 @@ namespace ZalleDex.Views.InstallationWizard
                         else
                         {
                             zone.ZoneFlow = suma;
-                            btnNext.IsEnabled = true;
+                            UpdateNextButtons();
                             foreach(StackLayout item in contextBackgroundColor){  
                                 item.BackgroundColor = NornetixColor.BorderGray;
                             } 
@@ -324,6 +324,7 @@ namespace ZalleDex.Views.InstallationWizard
                         else
                         {
                             zone.ExhaustVents.Remove(exhaustVent);
+                            zone.ZoneFlow = zone.ExhaustVents.Sum((v) => v.ValueDesired);
                         }
 
                         // The whole step is rebuilt after adding or removing a vent so rows,
@@ -360,9 +361,19 @@ namespace ZalleDex.Views.InstallationWizard
                     gridZones.Children.Add(textLayout, 2, rowNumberZones);
                     rowNumberZones++;
                 }
+
+                if (zone.ExhaustVents.Sum((v) => v.ValueDesired) > zone.ZoneMaxFlow)
+                {
+                    foreach (StackLayout item in contextBackgroundColor)
+                    {
+                        item.BackgroundColor = NornetixColor.Red;
+                    }
+                    zoneTotalMeasurement.TextColor = NornetixColor.Red;
+                }
             }
 
             wizardLayout.AddElement(gridZones);
+            UpdateNextButtons();
 
             if(NornetixService.Instance.IsEnergyTwoZone && NornetixService.Instance.GetCountry == BoxTypes.BoxSettingsCountry.TheNetherlands){
                 wizardLayout.AddElement(btnNext);
@@ -370,6 +381,14 @@ namespace ZalleDex.Views.InstallationWizard
             } else {
                 wizardLayout.AddElement(btnNext);
             }
+        }
+
+        private void UpdateNextButtons()
+        {
+            bool valid = ZoneList.All(z => z.ExhaustVents == null || z.ExhaustVents.Sum((v) => v.ValueDesired) <= z.ZoneMaxFlow);
+            btnNext.IsEnabled = valid;
+            if (btnNextEnergyZone2 != null)
+                btnNextEnergyZone2.IsEnabled = valid;
         }
 
         /// <summary>

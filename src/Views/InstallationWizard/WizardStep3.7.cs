@@ -150,6 +150,7 @@ namespace ZalleDex.Views.InstallationWizard
                 // Starts the recurring save and refresh for the value shown here. The task stops
                 // itself on its next tick once the wizard has left the air calibration step, so
                 // leaving the page needs no explicit stop.
+                App.WizardFanSpeedTask?.Stop();
                 App.WizardFanSpeedTask = new RecurringTask(FanSpeedSyncEnergy, TimeSpan.FromSeconds(Constants.Network.WizardFanSpeedRefreshRateEnergyEco));
                 App.WizardFanSpeedTask.Start();
 

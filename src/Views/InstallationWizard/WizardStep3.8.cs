@@ -221,8 +221,8 @@ namespace ZalleDex.Views.InstallationWizard
                         int zoneCalFlow = zone.ExhaustVents.Sum(v => v.ValueDesired);
 
                         // An over-maximum total is still stored in ZoneFlow so the header shows
-                        // it, but Next is disabled. Any valid edit in any zone re-enables Next,
-                        // even if another zone is still over its maximum.
+                        // it, but Next is disabled. A valid edit re-enables Next only when every
+                        // zone is within its maximum.
                         if (zoneCalFlow > zone.ZoneMaxFlow)
                         {
                             zone.ZoneFlow = zoneCalFlow;
@@ -237,7 +237,7 @@ namespace ZalleDex.Views.InstallationWizard
                         else
                         {
                             zone.ZoneFlow = zoneCalFlow;
-                            btnNext.IsEnabled = true;
+                            btnNext.IsEnabled = ZoneList.All(z => z.ZoneFlow <= z.ZoneMaxFlow);
                             foreach (StackLayout item in contextBackgroundColor)
                             {
                                 item.BackgroundColor = NornetixColor.BorderGray;
@@ -287,7 +287,11 @@ namespace ZalleDex.Views.InstallationWizard
                                 Name = LocalResources.WizardStep3CExhaustName + " " + (last.ExhaustVentID + 1).ToString()
                             });
                         else
+                        {
                             zone.ExhaustVents.Remove(exhaustVent);
+                            zone.ZoneFlow = zone.ExhaustVents.Sum(v => v.ValueDesired);
+                        }
+                        btnNext.IsEnabled = ZoneList.All(z => z.ZoneFlow <= z.ZoneMaxFlow);
                         // A full re-render is needed because the grid rows, the "+" placement and
                         // the captured `last` reference are all fixed when the page is built.
                         RenderSetFlowZonesEco();

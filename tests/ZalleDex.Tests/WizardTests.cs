@@ -154,6 +154,15 @@ namespace ZalleDex.Tests
             Assert.Equal(new[] { 50, 45 }, Saved().InletExhaustVents[2].Select(v => v.ValueDesired));
             Assert.Contains("WizardStep4", Phone.Do("tap ~btnNext"));
             Assert.Empty(global::Phone.Platform.Errors);
+
+            // An eco unit's pressure step starts from the zone's stored maximum pressure.
+            await using var eco = await BoxServer.StartAsync("eco", calibSeconds: 1);
+            OpenWizard(eco);
+            Tap("\"3\"");
+            Phone.Do("tap ~btnNext");
+            Assert.Contains("\"120 Pa\"", Phone.Do("tap ~btnNext"));
+            Tap("\"+\"");
+            Until(eco, unit => (int)unit["ecoconfigget"]["EcoFan"]["PZone1Max"]["Val"] == 121);
         }
 
         [Fact]

@@ -176,8 +176,8 @@ namespace ZalleDex.Views.InstallationWizard
 
             if (ptype == EnergyCalibType.sup2)
             {
-                // Max and Min of the zone setting bound the plus and minus badges; Val is read but
-                // the starting value shown is the current fan PWM level.
+                // Max and Min of the zone setting bound the plus and minus badges; Val is the
+                // starting value shown.
                 FanMaximaVerwarmingLaag = NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Max;
                 FanMinimaVerwarmingHoog = NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Min;
                 FanMaximaVerwarmingHoog = NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val;
@@ -191,9 +191,9 @@ namespace ZalleDex.Views.InstallationWizard
                     title = ZalleDex.Resources.AppResources.WizardStep3CEcoCalibrateEtaTitle;
                     subtitle = ZalleDex.Resources.AppResources.WizardStep3CEcoCalibrateEtaSubtitle;
                 }
-                // FanSpeed starts from the live PWM level, not the stored zone maximum, so the
-                // first tap sets Val to that level plus or minus one.
-                FanSpeed = NornetixService.Instance.NornetixJSON.EcoInfo.EcoFanInfo.FanPWMLevel; 
+                // FanSpeed starts from the stored zone maximum, so the first tap sets Val to that
+                // value plus or minus one.
+                FanSpeed = FanMaximaVerwarmingHoog; 
             }
             else
             {
@@ -211,7 +211,7 @@ namespace ZalleDex.Views.InstallationWizard
                     title = ZalleDex.Resources.AppResources.WizardStep3CEcoCalibrateEtaTitle;
                     subtitle = ZalleDex.Resources.AppResources.WizardStep3CEcoCalibrateEtaSubtitle;
                 }
-                FanSpeed = NornetixService.Instance.NornetixJSON.EcoInfo.EcoFanInfo.FanPWMLevel;
+                FanSpeed = FanMaximaVerwarmingHoog;
             }
 
             // The task keeps running until FanSpeedSyncEco sees the wizard has left the air

@@ -235,6 +235,10 @@ namespace ZalleDex.Views.StatusAndControl
                 boxName.SetBinding(Label.TextProperty, "ZoneName");
                 boxDetail.SetBinding(Label.TextProperty, "ZoneDetail");
 
+                // The colours are worked out once the cell is bound to its item, when the labels
+                // hold the item's values.
+                stacklayout.BindingContextChanged += (sender, args) =>
+                {
                 int leftVlue = Convert.ToInt32(leftText.Text);
                 int rightValue = Convert.ToInt32(rightText.Text);
 
@@ -271,6 +275,7 @@ namespace ZalleDex.Views.StatusAndControl
                 {
                     ductPressureGradient.EndColor = Color.FromHex("#ff0000");
                 }
+                };
 
 
 

@@ -184,7 +184,7 @@ namespace ZalleDex.Views.StatusAndControl
         {
             // The back button closes every open popup, not only this one.
             CloseAllPopup();
-            return false;
+            return true;
         }
 
         private async void CloseAllPopup()

@@ -147,20 +147,19 @@ namespace ZalleDex.Views.StatusAndControl
 
         private void txtValue_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Any text that does not parse counts as 0, so the button state reflects whether 0 is
-            // valid. With Min 10, for example, an empty box keeps Save disabled.
+            // Any text that does not parse, such as an empty box, keeps Save disabled.
             if (this._config is KeyValuePair<string, NodeDeviceConfig>)
             {
                 var config = (KeyValuePair<string, NodeDeviceConfig>) _config;
                 var configValue = config.Value;
 
                 var tempValue = 0;
-                int.TryParse(txtValue.Text, out tempValue);
+                var parsed = int.TryParse(txtValue.Text, out tempValue);
                 // Save is enabled only when the value lies on a multiple of Inc counted from zero,
                 // not from Min, and falls within [Min, Max]. With Inc 5, Min 10 and Max 30, 15
                 // passes, 17 fails, and 35 fails. An Inc of zero makes the modulo throw
                 // DivideByZeroException.
-                btnSave.IsEnabled = (tempValue % configValue.Inc == 0) && (tempValue >= configValue.Min) && !(tempValue > configValue.Max);
+                btnSave.IsEnabled = parsed && (tempValue % configValue.Inc == 0) && (tempValue >= configValue.Min) && !(tempValue > configValue.Max);
             }
             else if (this._config is KeyValuePair<string, BoxDeviceConfig>)
             {
@@ -168,8 +167,8 @@ namespace ZalleDex.Views.StatusAndControl
                 var configValue = config.Value;
 
                 var tempValue = 0;
-                int.TryParse(txtValue.Text, out tempValue);
-                btnSave.IsEnabled = (tempValue % configValue.Inc == 0) && (tempValue >= configValue.Min) && !(tempValue > configValue.Max);
+                var parsed = int.TryParse(txtValue.Text, out tempValue);
+                btnSave.IsEnabled = parsed && (tempValue % configValue.Inc == 0) && (tempValue >= configValue.Min) && !(tempValue > configValue.Max);
             }
         }
 

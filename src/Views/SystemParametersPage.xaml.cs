@@ -235,6 +235,10 @@ namespace ZalleDex.Views
         {
             base.OnAppearing();
 
+            // Polling stopped in OnDisappearing starts again here. Before Init has created the
+            // task, there is nothing to start.
+            GaugeUpdateTask?.Start();
+
             // The null check covers OnAppearing running before the deferred Init has created
             // _boxProgram.
             if (NornetixService.Instance.IsEnergy && _boxProgram != null)

@@ -167,6 +167,11 @@ namespace ZalleDex.Tests
             Assert.Equal(18, gauge.NowValue);
             box.Unit.State["boxinfoget"]["Performance"]["PowerNow"] = 40;
             WaitUntil(() => gauge.NowValue == 40, "the gauge shows the unit's new power");
+            Phone.Do("tap ~\"More\"");
+            Phone.Do("choose FAQ and help");
+            Assert.Contains("SystemParametersPage", Phone.Do("tap ~btGoBack"));
+            box.Unit.State["boxinfoget"]["Performance"]["PowerNow"] = 25;
+            WaitUntil(() => gauge.NowValue == 25, "back on the page, the gauge follows the unit again");
             Phone.Do($"toggle {Phone.Number("Switch off")}");
             Phone.Do($"toggle {Phone.Number("Switch off")}");
 

@@ -90,8 +90,7 @@ namespace ZalleDex.Views.Initial
         protected override bool OnBackButtonPressed()
         {
             CloseAllPopup();
-            // Returning false lets the back press continue after the popups are closed.
-            return false;
+            return true;
         }
 
         private async void CloseAllPopup()

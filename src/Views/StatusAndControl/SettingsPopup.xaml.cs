@@ -1035,8 +1035,7 @@ namespace ZalleDex.Views.StatusAndControl
         protected override bool OnBackButtonPressed()
         {
             CloseAllPopup();
-            // Returning false leaves the back press unhandled after the popups are closed.
-            return false;
+            return true;
         }
         /// <summary>
         /// This method is async void, so callers cannot await it and continue while the popups are

@@ -234,8 +234,9 @@ namespace ZalleDex.Views.InstallationWizard
                 break;
             }
 
-            // The energy variant polls with its own refresh interval and sync method. It replaces
-            // whatever task App.WizardFanSpeedTask held before.
+            // The energy variant polls with its own refresh interval and sync method. It stops and
+            // replaces whatever task App.WizardFanSpeedTask held before.
+            App.WizardFanSpeedTask?.Stop();
             App.WizardFanSpeedTask = new RecurringTask(FanSpeedSyncEnergy, TimeSpan.FromSeconds(Helpers.Constants.Network.WizardFanSpeedRefreshRateEnergyEco));
             App.WizardFanSpeedTask.Start();
             btnNext.Text = AppResources.ApplicationButtonNextStep;

@@ -216,6 +216,7 @@ namespace ZalleDex.Views.InstallationWizard
 
             // The task keeps running until FanSpeedSyncEco sees the wizard has left the air
             // calibration step and stops it.
+            NornetixApp.WizardFanSpeedTask?.Stop();
             NornetixApp.WizardFanSpeedTask = new RecurringTask(FanSpeedSyncEco, TimeSpan.FromSeconds(Helpers.Constants.Network.WizardFanSpeedRefreshRateEnergyEco));
             NornetixApp.WizardFanSpeedTask.Start();
 

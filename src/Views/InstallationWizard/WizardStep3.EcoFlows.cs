@@ -16,7 +16,7 @@ using ZalleDex.Triggers;
 
 using Xamarin.Forms;
 
-using LocalResources = ZalleDex.Resources.AppResources;
+using ZalleDex.Resources;
 
 namespace ZalleDex.Views.InstallationWizard
 {
@@ -33,14 +33,14 @@ namespace ZalleDex.Views.InstallationWizard
             // of the grid under the first.
             wizardLayout.ClearContent();
 
-            btnNext.Text = LocalResources.WizardStep3CExhaustButtonNext;
+            btnNext.Text = AppResources.WizardStep3CExhaustButtonNext;
 
-            Label lbTitle = Helpers.Controls.CreateHtmlLabel(LocalResources.WizardStep3CTitleEnergy, NornetixColor.Black, FontAttributes.Bold, 19);
+            Label lbTitle = Helpers.Controls.CreateHtmlLabel(AppResources.WizardStep3CTitleEnergy, NornetixColor.Black, FontAttributes.Bold, 19);
 
             NornetixLabel lbSubTitle2 = new NornetixLabel
             {
                 TextColor = NornetixColor.TextGray,
-                Text = LocalResources.WizardStep3CExhaustSubTitleEnergy,
+                Text = AppResources.WizardStep3CExhaustSubTitleEnergy,
                 FontSize = 16
             };
             lbSubTitle2.AdjustFontSize();
@@ -111,7 +111,7 @@ namespace ZalleDex.Views.InstallationWizard
                 }
                 else
                 {
-                    valueZone = LocalResources.WizardStep3CEtaNameEnergy;
+                    valueZone = AppResources.WizardStep3CEtaNameEnergy;
                 }
                 zoneName.HtmlText += valueZone;
 
@@ -124,7 +124,7 @@ namespace ZalleDex.Views.InstallationWizard
                 zoneTotalMeasurement.TextColor = NornetixColor.Black;
                 zoneTotalMeasurement.VerticalOptions = LayoutOptions.Center;
                 zoneTotalMeasurement.HorizontalOptions = LayoutOptions.End;
-                zoneTotalMeasurement.SetBinding(Label.TextProperty, new Binding("ZoneFlow", BindingMode.Default, source: zone, stringFormat: LocalResources.WizardStepFlowMeasureFormat));
+                zoneTotalMeasurement.SetBinding(Label.TextProperty, new Binding("ZoneFlow", BindingMode.Default, source: zone, stringFormat: AppResources.WizardStepFlowMeasureFormat));
                 zoneTotalMeasurement.FontSize = 19;
                 zoneTotalMeasurement.AdjustFontSize();
 
@@ -139,7 +139,7 @@ namespace ZalleDex.Views.InstallationWizard
                 {
                     zone.ExhaustVents = new List<NodeExhaustVent>
                     {
-                        new NodeExhaustVent { ExhaustVentID = 1, Name = LocalResources.WizardStep3CExhaustName + " 1", ValueDesired = zone.ZoneFlow }
+                        new NodeExhaustVent { ExhaustVentID = 1, Name = AppResources.WizardStep3CExhaustName + " 1", ValueDesired = zone.ZoneFlow }
                     };
                 }
 
@@ -263,7 +263,7 @@ namespace ZalleDex.Views.InstallationWizard
                     Label lbUnit = new Label
                     {
                         FontSize = Device.RuntimePlatform == Device.iOS ? 8 : 10,
-                        Text = LocalResources.WizardStepFlowMeasure,
+                        Text = AppResources.WizardStepFlowMeasure,
                         TextColor = NornetixColor.Black,
                         BackgroundColor = NornetixColor.BorderGray,
                         VerticalTextAlignment = TextAlignment.Center,
@@ -284,7 +284,7 @@ namespace ZalleDex.Views.InstallationWizard
                             zone.ExhaustVents.Add(new NodeExhaustVent
                             {
                                 ExhaustVentID = last.ExhaustVentID + 1,
-                                Name = LocalResources.WizardStep3CExhaustName + " " + (last.ExhaustVentID + 1).ToString()
+                                Name = AppResources.WizardStep3CExhaustName + " " + (last.ExhaustVentID + 1).ToString()
                             });
                         else
                         {

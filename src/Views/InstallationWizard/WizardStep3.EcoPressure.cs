@@ -9,8 +9,6 @@ using ZalleDex.Renderers;
 using ZalleDex.Resources;
 using Plugin.Connectivity.Abstractions;
 using Xamarin.Forms;
-using NornetixApp = ZalleDex.App;
-using NornetixHelpers = ZalleDex.Helpers.Controls;
 using ZalleDex.Views.InstallationWizard;
 using Acr.UserDialogs;
 
@@ -56,7 +54,7 @@ namespace ZalleDex.Views.InstallationWizard
 
             // First layout line (title + description)
             var layout = new StackLayout { HorizontalOptions= LayoutOptions.FillAndExpand, VerticalOptions= LayoutOptions.FillAndExpand, Orientation = StackOrientation.Vertical };
-            var titleCalibration = NornetixHelpers.CreateHtmlLabel(AppResources.WizardStep3DTitle, NornetixColor.Black, FontAttributes.Bold, 19);
+            var titleCalibration = Helpers.Controls.CreateHtmlLabel(AppResources.WizardStep3DTitle, NornetixColor.Black, FontAttributes.Bold, 19);
             var labelCalibration1 = new Controls.NornetixLabel
             {
                 TextColor = NornetixColor.TextGray,
@@ -78,7 +76,7 @@ namespace ZalleDex.Views.InstallationWizard
             gridLayout.Children.Add(progressBar, 0, 1);
 
             var layoutTime = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, Orientation = StackOrientation.Vertical };
-            var lbl = NornetixHelpers.CreateHtmlLabel(string.Empty, NornetixColor.Black, FontAttributes.None, 16);
+            var lbl = Helpers.Controls.CreateHtmlLabel(string.Empty, NornetixColor.Black, FontAttributes.None, 16);
             lbl.FontAttributes = FontAttributes.Bold;
             lbl.FontSize = 36;
             lbl.AdjustFontSize();
@@ -87,7 +85,7 @@ namespace ZalleDex.Views.InstallationWizard
             // is this page.
             lbl.SetBinding(Label.TextProperty, new Binding("TicksRemaining", BindingMode.OneWay, new Converters.TicksToTimeConverter(), null, null, this));
             
-            var lblMinuten = NornetixHelpers.CreateHtmlLabel(AppResources.WizardStep3DTimer, Color.Black, FontAttributes.None, 16);
+            var lblMinuten = Helpers.Controls.CreateHtmlLabel(AppResources.WizardStep3DTimer, Color.Black, FontAttributes.None, 16);
 
             lblMinuten.HorizontalOptions = LayoutOptions.Center;
             layoutTime.Children.Add(lbl);
@@ -216,9 +214,9 @@ namespace ZalleDex.Views.InstallationWizard
 
             // The task keeps running until FanSpeedSyncEco sees the wizard has left the air
             // calibration step and stops it.
-            NornetixApp.WizardFanSpeedTask?.Stop();
-            NornetixApp.WizardFanSpeedTask = new RecurringTask(FanSpeedSyncEco, TimeSpan.FromSeconds(Helpers.Constants.Network.WizardFanSpeedRefreshRateEnergyEco));
-            NornetixApp.WizardFanSpeedTask.Start();
+            App.WizardFanSpeedTask?.Stop();
+            App.WizardFanSpeedTask = new RecurringTask(FanSpeedSyncEco, TimeSpan.FromSeconds(Helpers.Constants.Network.WizardFanSpeedRefreshRateEnergyEco));
+            App.WizardFanSpeedTask.Start();
 
             btnNext.Text = AppResources.ApplicationButtonNextStep;
 
@@ -240,7 +238,7 @@ namespace ZalleDex.Views.InstallationWizard
 
             };
 
-            var badgePlus = NornetixHelpers.CreateBadge(60, 40, "+", NornetixColor.Green, LayoutOptions.Center);
+            var badgePlus = Helpers.Controls.CreateBadge(60, 40, "+", NornetixColor.Green, LayoutOptions.Center);
             badgePlus.Box.BoxNotification = true;
             badgePlus.Tapped += (s, e) => {
                 // Upper bound is inclusive of Max: FanSpeed never goes past PZone Max through this
@@ -262,7 +260,7 @@ namespace ZalleDex.Views.InstallationWizard
                 }
             };
 
-            var badgeMinus = NornetixHelpers.CreateBadge(60, 40, "-", NornetixColor.Green, LayoutOptions.Center);
+            var badgeMinus = Helpers.Controls.CreateBadge(60, 40, "-", NornetixColor.Green, LayoutOptions.Center);
             badgeMinus.Box.BoxNotification = true;
             badgeMinus.Tapped += (s, e) => {
                 // Lower bound is the zone's Min; FanSpeed never drops below it through this badge.

@@ -13,13 +13,13 @@ using ZalleDex.Models;
 using ZalleDex.Resources;
 using Plugin.Connectivity;
 using Xamarin.Forms;
-using ContentPage = ZalleDex.Controls.WizardContentPage.WizardContentPage;
+using ZalleDex.Controls.WizardContentPage;
 
 namespace ZalleDex.Views.InstallationWizard
 {
     using Controls = ZalleDex.Helpers.Controls;
 
-    public partial class WizardStep3 : ContentPage
+    public partial class WizardStep3 : WizardContentPage
     {
         /// <summary>
         /// Radio listener

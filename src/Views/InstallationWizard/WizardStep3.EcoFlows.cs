@@ -237,7 +237,7 @@ namespace ZalleDex.Views.InstallationWizard
                         else
                         {
                             zone.ZoneFlow = zoneCalFlow;
-                            btnNext.IsEnabled = ZoneList.All(z => z.ZoneFlow <= z.ZoneMaxFlow);
+                            UpdateNextButtons();
                             foreach (StackLayout item in contextBackgroundColor)
                             {
                                 item.BackgroundColor = NornetixColor.BorderGray;
@@ -291,7 +291,7 @@ namespace ZalleDex.Views.InstallationWizard
                             zone.ExhaustVents.Remove(exhaustVent);
                             zone.ZoneFlow = zone.ExhaustVents.Sum(v => v.ValueDesired);
                         }
-                        btnNext.IsEnabled = ZoneList.All(z => z.ZoneFlow <= z.ZoneMaxFlow);
+                        UpdateNextButtons();
                         // A full re-render is needed because the grid rows, the "+" placement and
                         // the captured `last` reference are all fixed when the page is built.
                         RenderSetFlowZonesEco();

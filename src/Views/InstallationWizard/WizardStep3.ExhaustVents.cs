@@ -220,7 +220,7 @@ namespace ZalleDex.Views.InstallationWizard
                             else
                             {
                                 zone.ZoneFlow = zoneFlowValue;
-                                btnNext.IsEnabled = ZoneList.All(z => z.ExhaustVents == null || z.ExhaustVents.Sum(v => v.ValueDesired) <= z.ZoneMaxFlow);
+                                UpdateNextButtons();
                                 foreach (var contextBackground in contextBackgroundColor)
                                 {
                                     contextBackground.BackgroundColor = NornetixColor.BorderGray;
@@ -285,7 +285,7 @@ namespace ZalleDex.Views.InstallationWizard
                             zone.ExhaustVents.Remove(exhaustVent);
                         }
                         zone.ZoneFlow = zone.ExhaustVents.Sum(v => v.ValueDesired);
-                        btnNext.IsEnabled = ZoneList.All(z => z.ExhaustVents == null || z.ExhaustVents.Sum(v => v.ValueDesired) <= z.ZoneMaxFlow);
+                        UpdateNextButtons();
 
                         // The whole step is rebuilt after every add or remove, so the grid, the
                         // rows and the per-zone colour list always match the current vent lists.

@@ -70,6 +70,7 @@ namespace ZalleDex.Views.InstallationWizard
                 pfanspeed = NornetixService.Instance.NornetixJSON.EcoInfo.EcoFanInfo.FanPWMLevel;
 
             }
+            FanSpeed = fanSpeed;
 
             // Each render creates a new task and overwrites App.WizardFanSpeedTask, so the stop
             // calls in the tick only reach the most recent task.
@@ -89,26 +90,24 @@ namespace ZalleDex.Views.InstallationWizard
             var btnplus = Helpers.Controls.CreateBadge(60, 40, "+", NornetixColor.Green, LayoutOptions.Center);
             btnplus.Box.BoxNotification = true;
 
-            Action showFanSpeed = null;
-
             // The step is bounded by the local max captured when the page was built. One tap
             // changes the value by exactly 1 and writes it into the eco zone value chosen by
             // ptype. That value reaches the unit on the next tick, not on the tap itself.
             btnplus.Tapped += (s, e) => {
-                if (fanSpeed < max)
+                if (FanSpeed < max)
                 {
-                    fanSpeed++;
+                    FanSpeed++;
                     if (ptype == EnergyCalibType.sup2)
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = FanSpeed;
                     }
                     else
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = FanSpeed;
                     }
-                    // Run by hand so the label binding runs again through
+                    // Raised by hand so the FanSpeed binding runs again through
                     // IntToPascalConverter.
-                    showFanSpeed?.Invoke();
+                    OnPropertyChanged("FanSpeed");
                 }
             };
 
@@ -118,18 +117,18 @@ namespace ZalleDex.Views.InstallationWizard
             // This is the mirror of the plus handler. Taps at min are ignored, so the value never
             // drops below the bound captured at build time.
             btnminus.Tapped += (s, e) => {
-                if (fanSpeed > min)
+                if (FanSpeed > min)
                 {
-                    fanSpeed--;
+                    FanSpeed--;
                     if (ptype == EnergyCalibType.sup2)
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = FanSpeed;
                     }
                     else
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = FanSpeed;
                     }
-                    showFanSpeed?.Invoke();
+                    OnPropertyChanged("FanSpeed");
                 }
             };
 
@@ -138,10 +137,9 @@ namespace ZalleDex.Views.InstallationWizard
             fanSpeedLabel.HorizontalOptions = LayoutOptions.Center;
             fanSpeedLabel.HorizontalTextAlignment = TextAlignment.Center;
             fanSpeedLabel.FontSize = 36;
-            // The binding is one-way with the current eco zone value as source. The label shows it
-            // converted by IntToPascalConverter and never writes back.
-            showFanSpeed = () => fanSpeedLabel.SetBinding(Label.TextProperty, new Binding(".", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: fanSpeed));
-            showFanSpeed();
+            // The binding is one-way with this page as source. The label shows FanSpeed converted
+            // by IntToPascalConverter and never writes back.
+            fanSpeedLabel.SetBinding(Label.TextProperty, new Binding("FanSpeed", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: this));
 
             // The same 1 to 100 rule as the eco tick, so the first frame matches later updates.
             if (pfanspeed != 0 && pfanspeed <= 100)
@@ -176,10 +174,8 @@ namespace ZalleDex.Views.InstallationWizard
             wizardLayout.AddElement(btnNext);
         }
         /// <summary>
-        /// Variant of RenderStepEco that takes a nullable type. It keeps the current value in the
-        /// captured local fanSpeed instead of the FanSpeed property, so taps change that local and
-        /// the eco zone value, not the energy config. Its value stack is laid out horizontally
-        /// instead of vertically.
+        /// Variant of RenderStepEco that takes a nullable type. Its value stack is laid out
+        /// horizontally instead of vertically.
         /// </summary>
         public async void RenderStep(EnergyCalibType? type = null)
         {
@@ -227,6 +223,7 @@ namespace ZalleDex.Views.InstallationWizard
                 pfanspeed = NornetixService.Instance.NornetixJSON.EcoInfo.EcoFanInfo.FanPWMLevel;
 
             }
+            FanSpeed = fanSpeed;
 
             // This replaces any earlier polling task in the same way as RenderStepEco does.
             App.WizardFanSpeedTask = new RecurringTask(FanSpeedSyncEco, TimeSpan.FromSeconds(Network.WizardFanSpeedRefreshRateEnergyEco));
@@ -243,24 +240,21 @@ namespace ZalleDex.Views.InstallationWizard
             var btnplus = Helpers.Controls.CreateBadge(60, 40, "+", NornetixColor.Green, LayoutOptions.Center);
             btnplus.Box.BoxNotification = true;
 
-            Action showFanSpeed = null;
-
-            // The closure keeps its own copy of fanSpeed from build time. Repeated taps build on
-            // that copy, not on a value re-read from the config.
+            // As in RenderStepEco, one tap changes FanSpeed by 1 within the bounds read above.
             btnplus.Tapped += (s, e) => {
-                if (fanSpeed < max)
+                if (FanSpeed < max)
                 {
-                    fanSpeed++;
+                    FanSpeed++;
                     if (type == EnergyCalibType.sup2)
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = FanSpeed;
                     }
                     else
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = FanSpeed;
                     }
-                    // This rebinds the label to the value just changed.
-                    showFanSpeed?.Invoke();
+                    // Raised by hand so the label shows the new value.
+                    OnPropertyChanged("FanSpeed");
                 }
             };
 
@@ -268,18 +262,18 @@ namespace ZalleDex.Views.InstallationWizard
             btnminus.Box.BoxNotification = true;
 
             btnminus.Tapped += (s, e) => {
-                if (fanSpeed > min)
+                if (FanSpeed > min)
                 {
-                    fanSpeed--;
+                    FanSpeed--;
                     if (type == EnergyCalibType.sup2)
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone2Max.Val = FanSpeed;
                     }
                     else
                     {
-                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = fanSpeed;
+                        NornetixService.Instance.NornetixJSON.EcoConfig.EcoFan.PZone1Max.Val = FanSpeed;
                     }
-                    showFanSpeed?.Invoke();
+                    OnPropertyChanged("FanSpeed");
                 }
             };
 
@@ -288,8 +282,7 @@ namespace ZalleDex.Views.InstallationWizard
             fanSpeedLabel.HorizontalOptions = LayoutOptions.Center;
             fanSpeedLabel.HorizontalTextAlignment = TextAlignment.Center;
             fanSpeedLabel.FontSize = 36;
-            showFanSpeed = () => fanSpeedLabel.SetBinding(Label.TextProperty, new Binding(".", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: fanSpeed));
-            showFanSpeed();
+            fanSpeedLabel.SetBinding(Label.TextProperty, new Binding("FanSpeed", converter: new IntToPascalConverter(), mode: BindingMode.OneWay, source: this));
 
             // Initial text, using the same 1 to 100 rule as the eco tick.
             if (pfanspeed != 0 && pfanspeed <= 100)

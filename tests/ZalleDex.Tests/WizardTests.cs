@@ -249,12 +249,17 @@ namespace ZalleDex.Tests
                 Assert.Equal(3, (int)box.Unit.State["boxconfigget"]["Fan"]["HeadCount"]["Val"]);
             Phone.Do("tap ~Apartment");
             Assert.Contains("Project information", Phone.Do("tap ~\"Next\""));
+            // A value picked earlier stays when the form is built again.
+            Phone.Do($"pick {Phone.Number("Picker")} 2");
+            Phone.Do("tap ~\"Back\"");
+            Assert.Contains("Picker \"0.43\"", Phone.Do("tap ~\"Next\""));
             Type("Entry \"\"", "Jansen");
             // The periodic refresh re-reads the unit's config before the end.
             Assert.True(await NornetixService.Instance.RefreshFile());
             Assert.Contains("Installation complete", Phone.Do("tap ~\"Next\""));
 
             Assert.Equal("Jansen", Saved("RS23456789").ProjectInformation.ProjectOwner);
+            Assert.Equal("0.43", Saved("RS23456789").ProjectInformation.VentilationSystemFreducHeat);
             Until(box, u => (int)u["boxconfigget"]["Fan"]["HeadCount"]["Val"] == 1 && (int)u["boxconfigget"]["Fan"]["GroundBound"]["Val"] == 0
                 && (int)u["boxconfigget"]["Fan"]["CalibOnMan2"]["Val"] == 1 && Calib(u) == "IDLE");
             Assert.Contains("SystemConfigurationPage", Phone.Do("tap ~Close"));

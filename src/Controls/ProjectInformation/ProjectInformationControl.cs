@@ -289,10 +289,6 @@ namespace ZalleDex.Controls.ProjectInformation
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 WidthRequest = 40,
             };
-            // SelectedItem binds to the item text, not to a number. A stored value shows as
-            // selected only when it equals one of the strings added below, character for
-            // character.
-            pickerVentilationSystemEpbPoints.SetBinding(Picker.SelectedItemProperty, new Binding("VentilationSystemFreducHeat", BindingMode.TwoWay, null, null, null, NornetixService.Instance.NornetixJSON.ProjectInformation));
             // The firmware version comes from the entry whose node number is 1, and only the first
             // match counts. A missing Nodes list, no such node or a null version all give an empty
             // string. An empty string matches no prefix below, so the picker then offers no
@@ -373,6 +369,11 @@ namespace ZalleDex.Controls.ProjectInformation
             {
                 pickerVentilationSystemEpbPoints.Items.Add(val.ToString("0.00"));
             }
+            // The binding is set once the items are in, as each added item resets the selection
+            // and would clear the stored value. SelectedItem binds to the item text, not to a
+            // number. A stored value shows as selected only when it equals one of the strings
+            // added above, character for character.
+            pickerVentilationSystemEpbPoints.SetBinding(Picker.SelectedItemProperty, new Binding("VentilationSystemFreducHeat", BindingMode.TwoWay, null, null, null, NornetixService.Instance.NornetixJSON.ProjectInformation));
 
             rowStackVentilationSystemEpbPoints.Children.Add(labelVentilationSystemEpbPoints);
             rowStackVentilationSystemEpbPoints.Children.Add(pickerVentilationSystemEpbPoints);

@@ -255,10 +255,10 @@ namespace ZalleDex.Views
 
 		protected override bool OnBackButtonPressed()
 		{
-			// Returning true suppresses the default back navigation. A fresh ZonesPage is pushed
-			// instead, so the list is rebuilt.
-			Device.BeginInvokeOnMainThread(async () => await Navigation.PushAsync(new ZonesPage()));
-			return true;
+			// The zones pages below are refreshed as by the title bar's back, and returning false
+			// lets the default back navigation pop this page.
+			btnBack_Click(this, EventArgs.Empty);
+			return false;
 		}
 
 		private async Task SetUserControl(object sender)
@@ -275,8 +275,9 @@ namespace ZalleDex.Views
 					UserControlButton control = (UserControlButton)sender;
 
 					// Nothing is sent when the tapped level and status already match the current
-					// selection, so tapping the active button again is a no-op.
-					if (control.Status != _choseUserControlFrame.Status || control.UserControlLevel != _choseUserControlFrame.UserControlLevel)
+					// selection, so tapping the active button again is a no-op. Without a selection
+					// (a level with no button), every tap is sent.
+					if (_choseUserControlFrame == null || control.Status != _choseUserControlFrame.Status || control.UserControlLevel != _choseUserControlFrame.UserControlLevel)
 					{
 						// The status comes from the Permanent switch rather than from the tapped
 						// button, so every level button sends the switch's current choice.
@@ -314,7 +315,8 @@ namespace ZalleDex.Views
 		{
 			UserControlButton setLevelUserControlButton = GetUserControlButton(level);
 
-			// All four buttons are reset first, so exactly one shows the active status afterwards.
+			// All four buttons are reset first, so at most one shows the active status afterwards:
+			// none when the level has no button.
 			UserControlMedium.Status = ControlStatus.Inactive;
 			UserControlHigh.Status = ControlStatus.Inactive;
 			UserControlLow.Status = ControlStatus.Inactive;
@@ -324,7 +326,10 @@ namespace ZalleDex.Views
 			// not apply.
 			PermanentStack.IsVisible = (level != ControlLevel.Auto && status != ControlStatus.EmptyHouse) ? true : false;
 
-			setLevelUserControlButton.Status = status;
+			if (setLevelUserControlButton != null)
+			{
+				setLevelUserControlButton.Status = status;
+			}
 			// Setting IsToggled here raises PermanentSwitch_Toggled. That handler returns at once
 			// because _choseUserControlFrame is cleared here and assigned only on the next line.
 			_choseUserControlFrame = null;

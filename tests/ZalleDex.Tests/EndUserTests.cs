@@ -64,7 +64,7 @@ namespace ZalleDex.Tests
 
         static string Info(HomeUnit box, int node) => box.Unit.Answer("/nodeinfoget", $"?node={node}").Body;
 
-        static void SetReading(HomeUnit box, int node, string key, double value) =>
+        static void SetReading(HomeUnit box, int node, string key, JsonNode value) =>
             box.Unit.State["nodes"].AsArray().Single(n => (int)n["info"]["node"] == node)["info"][key] = value;
 
         /// <summary>The first element of type T on the page on top.</summary>
@@ -130,6 +130,8 @@ namespace ZalleDex.Tests
         public async Task ALevelTappedOnAZoneReachesTheUnitTemporaryOrPermanent()
         {
             await using var box = await HomeUnit.StartAsync("standard");
+            // A valve that is not the top of its association reports "-": its level has no button.
+            SetReading(box, 3, "state", "-");
             OpenZone("Living room");
 
             Phone.Do("tap ~high.png");
@@ -138,6 +140,13 @@ namespace ZalleDex.Tests
             Assert.Contains("\"state\":\"CNT3\"", Info(box, 2));
             Phone.Do("tap ~auto.png");
             Assert.Contains("\"state\":\"AUTO\"", Info(box, 2));
+
+            Assert.Contains("ZonesPage", Phone.Do("back"));
+            Assert.False(global::Phone.Platform.Run(() => Application.Current.MainPage.Navigation.NavigationStack.OfType<Views.ZoneDetailPage>().Any()));
+            Phone.Do("tap ~\"Bathroom\"");
+            Phone.WaitFor("ZoneDetailPage");
+            Phone.Do("tap ~high.png");
+            Assert.Contains("\"state\":\"MAN3\"", Info(box, 3));
         }
 
         [Fact]
